@@ -1,0 +1,39 @@
+using System;
+using System.Windows.Threading;
+using System.Threading;
+using System.Threading.Tasks;
+using SollaZa.Uploading.Youtube;
+using SollaZa.Uploading.OAuth2;
+
+namespace SollaZa.Uploading
+{
+	public static class ICPWinYoutubeUpload
+	{
+		private const string CLIENT_ID = "YOUR_CLIENT_ID.apps.googleusercontent.com";
+		private const string CLIENT_SECRET = "YOUR_CLIENT_SECRET";
+		private const string YoutubeApiKey = "YOUR_API_KEY";
+		private const string FilmCategory = "Film";
+
+		public static void Upload(string filePath, string name, string description, string keywords,
+			CancellationToken cancellation, Action<float> progressCallback)
+		{
+			Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
+			AuthTokens tokens = YoutubeApi.Authenticate(CLIENT_ID, CLIENT_SECRET);
+			UploadUriResult result = YoutubeApi.GenerateResumableUploadURI(tokens.AccessToken, YoutubeApiKey, name, description, keywords, FilmCategory);
+			if (result.Type != UploadUriResultType.Success)
+			{
+				// Can't prepare upload
+				return;
+			}
+			// Do upload on a background thread
+			Task.Factory.StartNew(() =>
+			{
+				YoutubeApi.DoUpload(filePath, result.Uri, progress =>
+				{
+					// Notify main thread of upload progress
+					dispatcher.BeginInvoke(progressCallback, progress);
+				});
+			}, cancellation);
+		}
+	}
+}

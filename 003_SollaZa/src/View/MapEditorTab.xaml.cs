@@ -1,0 +1,26 @@
+using SollaZa.Utility;
+using SollaZa.View.PreviewView;
+using SollaZa.ViewModel.MapEditor;
+using LorsaRix.Common.WPF.ExportImportExportWPF;
+using LorsaRix.Common.WPF.SimpleControls;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace SollaZa.View
+{
+    /// <summary>
+    /// Interaction logic for MapEditorTab.xaml
+    /// </summary>
+    public partial class MapEditorTab : UserControl
+    {
+        /// <summary>
+        /// Constructor.
+        /// </summary>
+        public MapEditorTab()
+        {
+            // Builds the layout from XAML; editMapView, projectView and the slide buttons stay
+            // null until this call returns.
+            InitializeComponent();
+        }
+    }
+}
