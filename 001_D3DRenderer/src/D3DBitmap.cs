@@ -10,6 +10,18 @@ namespace D3DRenderer
 		public int width,height;
 		public unsafe TextureState* texture;
 		public bool yAxisUpwards;
+		internal D3DBitmap(D3DState* d3dState, int width, int height, ImageFormat format)
+		{
+			this.d3dState = d3dState;
+			this.width = width;
+			this.height = height;
+			texture = Module1.CreateTexture(d3dState, width, height, format == ImageFormat.Rgb24 ? 3 : 4);
+		}
+		public unsafe void SetData(DataBuffer data, int pitch, bool yAxisUpwards)
+		{
+			this.yAxisUpwards = yAxisUpwards;
+			Module1.UpdateTexture(d3dState, texture, (byte*)data.ptr, data.size, pitch, yAxisUpwards);
+		}
 		unsafe void DestroyTexture()
 		{
 			Module1.ReleaseTexture(texture);

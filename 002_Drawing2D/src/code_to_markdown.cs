@@ -50,6 +50,10 @@ namespace Drawing2D
         void SetValue(string property, float[] value);
     }
 
+    public interface IFontFace : IDisposable
+    {
+    }
+
     public interface IRenderTarget : IDisposable
     {
         void BeginDraw();

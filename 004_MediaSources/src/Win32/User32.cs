@@ -27,10 +27,10 @@ namespace MediaSources.Win32
 		/// them as failures.
 		/// </summary>
 		public const int S_FALSE = 0x00000001;
-		public const int VFW_S_NO_STOP_TIME = 0x00040170;
+		public const int VFW_S_NO_STOP_TIME = 0x00040270;
 
 		// Hresult error codes
-		public const int VFW_E_SAMPLE_TIME_NOT_SET = unchecked((int)0x80040209);
+		public const int VFW_E_SAMPLE_TIME_NOT_SET = unchecked((int)0x80040249);
 
 		[DllImport("user32.dll", SetLastError = true)]
 		public static extern IntPtr RegisterDeviceNotification( IntPtr hRecipient, IntPtr NotificationFilter, UInt32 Flags);
