@@ -35,7 +35,7 @@ namespace SollaZa.Rendering2
 				// update backdrop
 				lastMap = map;
 				lastRegion = gdiRegion;
-				slideBitmap = SizeHelpers.EnsureBitmapSize (factory, slideBitmap, gdiRegion.Width, gdiRegion.Height, Drawing2D.ImageFormat.X8R8G8B8);
+				slideBitmap = SizeHelpers.EnsureBitmapSize (factory, slideBitmap, gdiRegion.Width, gdiRegion.Height, Drawing2D.ImageFormat.Xrgb32);
 
 				var gs = map.MapBackdrop.GDISource;
 				BitmapData bd = gs.LockBits (new Rectangle (0, 0, gs.Width, gs.Height), ImageLockMode.ReadOnly, gs.PixelFormat);
@@ -97,7 +97,7 @@ namespace SollaZa.Rendering2
 					var font = fontCache.Get ("Arial", textHeight, Drawing2D.FontWeight.Normal);
 
 					// draw
-					rt.DrawText (font, symframe.Text, textColor, textLayout.Item1, textLayout.Item2, VerticalTextAlign.Center);
+					rt.DrawText (font, symframe.Text, textColor, textLayout.Item1, textLayout.Item2, VerticalTextAlign.VCenter);
 				}
 
 			}

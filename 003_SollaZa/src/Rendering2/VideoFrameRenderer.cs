@@ -85,7 +85,7 @@ namespace SollaZa.Rendering2
             // Reuses the previous target and bitmap when the sizes match, which avoids
             // reallocating on every frame.
             rt = SizeHelpers.EnsureRenderTargetSize(factory, rt, frame.outputWidth, frame.outputHeight);
-            cameraBitmap = SizeHelpers.EnsureBitmapSize(factory, cameraBitmap, frame.inputWidth, frame.inputHeight, ImageFormat.Bgra32bpp);
+            cameraBitmap = SizeHelpers.EnsureBitmapSize(factory, cameraBitmap, frame.inputWidth, frame.inputHeight, ImageFormat.Argb32);
             // Row stride is inputWidth * 4 because the camera frame is tightly packed BGRA.
             cameraBitmap.SetData(new DataBuffer(frame.sourceFrame, frame.inputWidth * frame.inputHeight * 4), frame.inputWidth * 4, frame.flipInput);
 
@@ -99,7 +99,7 @@ namespace SollaZa.Rendering2
             {
                 stopwatch.Stop();
                 rt.FillRectangle(new RectangleF(0, 0, frame.outputWidth / 3, 18), Color.Black);
-                rt.DrawText(debugTextFont, stopwatch.Elapsed.TotalMilliseconds.ToString() + "ms", Color.Yellow, new RectangleF(0, 0, 0, 0), TextAlign.Leading, VerticalTextAlign.Near);
+                rt.DrawText(debugTextFont, stopwatch.Elapsed.TotalMilliseconds.ToString() + "ms", Color.Yellow, new RectangleF(0, 0, 0, 0), TextAlign.Left, VerticalTextAlign.Top);
             }
         
             rt.EndDraw();

@@ -1,4 +1,3 @@
-using LorsaRix.Common.WPF.SimpleControls;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;

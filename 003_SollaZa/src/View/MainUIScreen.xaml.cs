@@ -10,7 +10,6 @@ using Microsoft.Win32;
 using SollaZa.Model;
 using SollaZa.ViewModel;
 using SollaZa.NewRecordingStudio.View;
-using SollaZa.Artwork;
 using SollaZa.Updating;
 using System.Windows.Threading;
 using System.Threading;

@@ -1,8 +1,3 @@
-using SollaZa.Utility;
-using SollaZa.View.PreviewView;
-using SollaZa.ViewModel.MapEditor;
-using LorsaRix.Common.WPF.ExportImportExportWPF;
-using LorsaRix.Common.WPF.SimpleControls;
 using System.Windows;
 using System.Windows.Controls;
 

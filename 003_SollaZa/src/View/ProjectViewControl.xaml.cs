@@ -2,11 +2,8 @@ namespace SollaZa.View
 {
     using System.Reactive.Linq;
     using System.Windows.Controls;
-    using SollaZa.Misc;
     using SollaZa.Model;
     using SollaZa.ViewModel;
-    using LorsaRix.Common.MVVM;
-    using LorsaRix.Common.Support;
 
     /// <summary>
     /// Interaction logic for ProjectViewControl.xaml

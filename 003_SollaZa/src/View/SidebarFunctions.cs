@@ -242,6 +242,7 @@ namespace SollaZa.View {
                 // slide background changes.
                 App.Current.Project.UserBackdrops.Add(backdrop);
                 App.Current.CommandBuffer.Apply(new SetSlideBackgroundCommand(App.Current.GetSelectedMap(), backdrop));
+                App.Current.mediator.NotifyColleagues("BackdropImported", backdrop);
             }
         }
 

@@ -9,7 +9,6 @@ using System.Reflection;
 using SollaZa.MVVMLib;
 using SollaZa.Model.Commands;
 using SollaZa.Model.Document;
-using SollaZa.Model.Parameters;
 using GongSolutions.Wpf.DragDrop;
 using WeatherMap;
 using Microsoft.Win32;
@@ -235,11 +234,11 @@ namespace SollaZa.ViewModel
                 int rangeStart = e.OldStartingIndex;
                 int rangeEnd = e.OldStartingIndex + e.OldItems.Count; // This is after the last removal of the range.
 
-                // If the current map is in the range we deleted, move to the earliest index, or the first map, whichever comes first.
+                // If the current map is in the range we deleted, move to the earliest index of that range, or the last map, whichever comes first.
                 if (app.SelectedSlideIndex.Value >= rangeStart && app.SelectedSlideIndex.Value < rangeEnd)
                 {
                     // Math.Min prevents a problem where the users selects delete when selecting the last map.
-                    newIndex = Math.Min(rangeEnd, app.Project.Maps.Count - 1);
+                    newIndex = Math.Min(rangeStart, app.Project.Maps.Count - 1);
                 }
                 // If we've deleted something after the current map then no adjustment is needed.
                 // If we've deleted something before the current map then move the index down by the number we've deleted.

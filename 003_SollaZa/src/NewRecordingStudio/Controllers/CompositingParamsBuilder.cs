@@ -1,7 +1,6 @@
 using System;
 using SollaZa.Rendering2;
 using System.Windows;
-using LorsaRix.Common.WPF;
 
 namespace SollaZa.NewRecordingStudio.Controllers
 {

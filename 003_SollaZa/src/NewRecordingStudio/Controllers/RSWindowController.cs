@@ -12,10 +12,7 @@ using System.Windows.Interop;
 using System.Windows.Media.Effects;
 using System.Windows.Controls;
 using D3DRenderer;
-using Hidmessages;
 using System.Windows.Media.Imaging;
-using SollaZa.NewRecordingStudio.Effects;
-using SollaZa.NewRecordingStudio.Effects.ChromaKeyEffect;
 
 namespace SollaZa.NewRecordingStudio.Controllers
 {

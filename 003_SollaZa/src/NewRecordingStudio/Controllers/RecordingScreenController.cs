@@ -15,7 +15,7 @@ namespace SollaZa.NewRecordingStudio.Controllers
     {
         private static IEnumerable<Tuple<string, string>> GetAutocueText(IList<Map> maps)
         {
-            return maps.Select((item, index) => Tuple.Create("Slide " + (index+1).ToString(), item.Script));
+            return maps.Select((item, index) => new Tuple<string, string>("Slide " + (index+1).ToString(), item.Script));
         }
 
         /// <summary>

@@ -96,7 +96,7 @@ namespace SollaZa.NewRecordingStudio.Controllers
             new MemoryCell<int>(720);
 
         public MemoryCell<Tuple<int, int>> outputAspect =
-            new MemoryCell<Tuple<int, int>>(Tuple.Create(4, 3));
+            new MemoryCell<Tuple<int, int>>(new Tuple<int, int>(4, 3));
 
         public ObservableValue<double> setupAudioVolume =
             new ObservableValue<double>(0.0);

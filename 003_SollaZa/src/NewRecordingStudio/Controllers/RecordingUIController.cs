@@ -2,7 +2,6 @@ using SollaZa.Model.Document;
 using SollaZa.NewRecordingStudio.MediaCapture;
 using SollaZa.NewRecordingStudio.View;
 using SollaZa.NewRecordingStudio.VideoRecording;
-using SollaZa.Rendering;
 using SollaZa.Rendering2;
 using MediaSources;
 using System;
@@ -45,7 +44,7 @@ namespace SollaZa.NewRecordingStudio.Controllers
 
                 System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
                 {
-                    recording.autocue.Play(fastForwarding: false, playing: true);
+                    recording.autocue.Play(skipIntro: false, firstSlideOnly: false);
                 }), System.Windows.Threading.DispatcherPriority.Input);
             });
 
@@ -85,7 +84,7 @@ namespace SollaZa.NewRecordingStudio.Controllers
 
         private static IEnumerable<Tuple<string, string>> GetAutocueText(IList<Map> maps)
         {
-            return maps.Select((item, index) => Tuple.Create("Slide " + (index + 1).ToString(), item.Script));
+            return maps.Select((item, index) => new Tuple<string, string>("Slide " + (index + 1).ToString(), item.Script));
         }
     }
 }

@@ -11,7 +11,6 @@ using System.Reactive.Linq;
 using SollaZa.Model.Document;
 using SollaZa.Model;
 using System.Windows.Media.Media3D;
-using System.Subjects;
 
 
 namespace SollaZa.NewRecordingStudio.Controllers

@@ -71,9 +71,8 @@ namespace SollaZa.NewRecordingStudio.Controllers
                 setup.autocue.AddSlide(setupAutocueText.Item1, setupAutocueText.Item2);
             }
 
-            // The autocue starts playing as soon as the screen is built. It resumes without
-            // rewinding, so it keeps its position.
-            setup.autocue.Play(play: true, jumpToBeginning: false);
+            // The autocue starts playing as soon as the screen is built, without the intro.
+            setup.autocue.Play(skipIntro: true, firstSlideOnly: false);
 
 
             // This remembers the mode the sub-combo was last built for. The sub-combo is only
@@ -292,10 +291,10 @@ namespace SollaZa.NewRecordingStudio.Controllers
                     model.startRecording.OnNext(Unit.Value);
             });
 
-            // When the script reaches its end, playback is restarted without rewinding.
+            // When the script reaches its end, playback is restarted without the intro.
             EventListener.Listen(lifetime, setup.autocue, "ReachedEnd", new EventHandler((object a, EventArgs b) =>
                 {
-                    setup.autocue.Play(play: true, jumpToBeginning: false);
+                    setup.autocue.Play(skipIntro: true, firstSlideOnly: false);
                 }));
 
 

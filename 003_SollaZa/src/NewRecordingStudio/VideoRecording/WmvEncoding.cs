@@ -117,8 +117,8 @@ namespace SollaZa.NewRecordingStudio.VideoRecording
 		}
 		
 		/// <summary>
-		/// The stream number selects video (1) or audio (2) as set in CreateProfile; fillBuffer
-		/// must write at most sampleSize bytes.
+		/// stream is the writer's input number: video (0) or audio (1), in the order CreateProfile
+		/// adds the streams; fillBuffer must write at most sampleSize bytes.
 		/// </summary>
 		public static void WriteSample(WmvEncoderState state, int stream, long timeStamp, int sampleSize, bool cleanPoint, Action<IntPtr> fillBuffer)
 		{
@@ -179,8 +179,8 @@ namespace SollaZa.NewRecordingStudio.VideoRecording
 			IWMProfile profile;
 			profileManager.CreateEmptyProfile(WMVersion.V9_0, out profile);
 			
-			// Stream numbers are 1 for video and 2 for audio, and must match the numbers the
-			// writer later uses in WriteSample.
+			// Stream numbers are 1 for video and 2 for audio; the writer's inputs follow in the
+			// same order, 0 for video and 1 for audio, as WriteSample takes them.
 			var videoStream = CreateVideoStream(profile, 1, width, height, fps);
 			profile.AddStream(videoStream);
 			

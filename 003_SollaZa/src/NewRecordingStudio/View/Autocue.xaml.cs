@@ -101,9 +101,6 @@ namespace SollaZa.NewRecordingStudio.View {
             TextBox contentBlock = (TextBox)this.FindResource("contentTextBlock");
             contentBlock.Text = text;
             contentBlock.FontSize = this.fontSize;
-            // The stack is cleared before each add, so only the latest slide's blocks are shown,
-            // while slides keeps every slide.
-            scriptStack.Children.Clear();
             scriptStack.Children.Add(titleBlock);
             scriptStack.Children.Add(contentBlock);
             this.slides.Add(new Slide(titleBlock, contentBlock));

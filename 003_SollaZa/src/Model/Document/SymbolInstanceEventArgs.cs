@@ -1,0 +1,8 @@
+using System;
+
+namespace SollaZa.Model.Document
+{
+    public class SymbolInstanceEventArgs : EventArgs
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace SollaZa.Model.Document
+{
+    public enum TemperatureScale
+    {
+        Celsius,
+        Fahrenheit
+    }
+}

@@ -1,0 +1,9 @@
+namespace SollaZa.NewRecordingStudio
+{
+    public enum RSScreen
+    {
+        Setup,
+        Recording,
+        PostRecording
+    }
+}

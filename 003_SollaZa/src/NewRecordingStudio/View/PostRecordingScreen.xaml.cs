@@ -1,0 +1,9 @@
+namespace SollaZa.NewRecordingStudio.View;
+
+public partial class PostRecordingScreen
+{
+	public PostRecordingScreen()
+	{
+		InitializeComponent();
+	}
+}

@@ -1,0 +1,9 @@
+namespace SollaZa.NewRecordingStudio.View;
+
+public partial class RSWindow
+{
+	public RSWindow()
+	{
+		InitializeComponent();
+	}
+}

@@ -1,0 +1,10 @@
+namespace SollaZa.Updating
+{
+	public enum UpdateResultType
+	{
+		Waiting,
+		UpdateAvailable,
+		UpdateNotFound,
+		ConnectionError
+	}
+}

@@ -1,0 +1,9 @@
+namespace SollaZa.Uploading.Youtube
+{
+	public enum UploadUriResultType
+	{
+		Success,
+		NotLinked,
+		OtherError
+	}
+}
