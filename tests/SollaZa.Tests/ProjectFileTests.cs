@@ -112,6 +112,13 @@ namespace SollaZa.Tests
             }
             Assert.Throws<FormatException>(() => ProjectFile.Load(file, mapLibrary, symbolLibrary));
 
+            using (var zip = ZipFile.Read(file))
+            {
+                zip.UpdateEntry("Project.xml", content.Replace("WatermarkLocation=\"", "WatermarkLocation=\"99999999999"), Encoding.UTF8);
+                zip.Save();
+            }
+            Assert.Throws<FormatException>(() => ProjectFile.Load(file, mapLibrary, symbolLibrary));
+
             File.WriteAllText(file, "<Project Version=\"16\" />");
             Assert.Throws<FormatException>(() => ProjectFile.Load(file, mapLibrary, symbolLibrary));
 

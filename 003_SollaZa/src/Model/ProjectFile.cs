@@ -138,6 +138,10 @@ namespace SollaZa.Model
                 {
                     throw new FormatException("Not a project file: " + path, e);
                 }
+                catch (Exception e) when (e is OverflowException || e is ArgumentException)
+                {
+                    throw new FormatException("The project file holds a value out of range: " + path, e);
+                }
             }
         }
 

@@ -161,6 +161,8 @@ namespace SollaZa.Rendering2
                 rt.FillRectangle(region, Color.Black);
                 region.Inflate(-2, -2);
                 rt.DrawImage(cameraBitmap, region, 0, 1, null);
+
+                overlayRenderer.RenderOverlays(frame, rt);
             }          
             else if (frame.compositingParams.CompositingMode == CompositingMode.SplitScreen)
             {

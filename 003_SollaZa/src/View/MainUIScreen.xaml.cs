@@ -331,11 +331,12 @@ namespace SollaZa.View
             var composite = CompositeDisposable.Empty;
 
             // Rebuilds every slide view model on each collection change, marking the one whose
-            // index equals the selected slide.
+            // index equals the selected slide. Listed before the refresh clears the list, which
+            // clears the selection.
             Action refreshList = delegate
                 {
                     var viewmodels = e.NewProject.Maps.Select((x, index) => 
-                        new NewRecordingStudio.Tuple<int, MapViewModel, bool>(x.Id, new MapViewModel(x, App.Current.mediator), index == App.Current.SelectedSlideIndex));
+                        new NewRecordingStudio.Tuple<int, MapViewModel, bool>(x.Id, new MapViewModel(x, App.Current.mediator), index == App.Current.SelectedSlideIndex)).ToList();
 
                         NewRecordingStudio.View.ListSync.FullRefreshState(slideList, viewmodels);
                 };

@@ -241,12 +241,13 @@ namespace SollaZa.ViewModel
         private void OpenRecent(object param)
         {
             OpenRecentEventArgs args = param as OpenRecentEventArgs;
-            // The recent file is looked up by index, so the recent list must not change between
-            // building the menu and this call. If the load fails, the entry is dropped from the
+            // The recent file is looked up by index before the save prompt, whose save moves the
+            // saved file to the top of the list. If the load fails, the entry is dropped from the
             // list so a missing or broken file is not offered again.
-            if (PromptForSaveIfNeeded() && !SafeLoad(((App)App.Current).FileMru[args.Index]))
+            string fileName = ((App)App.Current).FileMru[args.Index];
+            if (PromptForSaveIfNeeded() && !SafeLoad(fileName))
             {
-                ((App)App.Current).FileMru.Remove(((App)App.Current).FileMru[args.Index]);
+                ((App)App.Current).FileMru.Remove(fileName);
             }
         }
 

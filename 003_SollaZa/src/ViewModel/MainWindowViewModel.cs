@@ -44,6 +44,7 @@ namespace SollaZa.ViewModel
             resourceManager = new ResourceManager("SollaZa.View.StringTable", Assembly.GetExecutingAssembly());
 
             app.ProjectChanged += app_ProjectChanged;
+            app.SelectedSlideIndexChanged += (sender, args) => OnPropertyChanged("EditorVisibility");
             // Runs the handler once for the project already loaded, so the subscriptions and the
             // first selection are set up as if a project had just been opened.
             app_ProjectChanged(this, new ProjectChangeEventArgs(null, app.Project));

@@ -92,8 +92,8 @@ namespace SollaZa.NewRecordingStudio.Controllers
             var setupUIController = new SetupUIController(lifetime, recordingModel, pickCursor, setupView);
 
 
-            // The handle is valid only once the window has been shown.
-            var mainWindowHandle = new WindowInteropHelper(mainWindow).Handle;
+            // The first setup screen is built before the window is shown, so the handle is made here.
+            var mainWindowHandle = new WindowInteropHelper(mainWindow).EnsureHandle();
 
             var setupController = SetupScreenController.Build(
                 recordingModel,

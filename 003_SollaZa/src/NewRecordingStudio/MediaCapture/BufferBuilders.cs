@@ -27,7 +27,7 @@ namespace SollaZa.NewRecordingStudio.MediaCapture
 				if (Math.Abs(aspectRatio - targetAspect) > 0.001) {
 					// copy the original RGB data into a bitmap and then
 					// draw that bitmap into another, resized, bitmap
-					var origBitmap = new Bitmap(buffer.MediaWidth, buffer.MediaHeight, PixelFormat.Format24bppRgb);
+					var origBitmap = new Bitmap(buffer.MediaWidth, buffer.MediaHeight, PixelFormat.Format32bppRgb);
 					var origBitmapData = origBitmap.LockBits(
 						new Rectangle(0, 0, origBitmap.Width, origBitmap.Height),
 						ImageLockMode.WriteOnly, origBitmap.PixelFormat);
@@ -36,7 +36,7 @@ namespace SollaZa.NewRecordingStudio.MediaCapture
 					
 					// round down for width
 					int width = (buffer.MediaHeight * buffer.XAspect) / buffer.YAspect;
-					var newBitmap = new Bitmap(width, buffer.MediaHeight, PixelFormat.Format24bppRgb);
+					var newBitmap = new Bitmap(width, buffer.MediaHeight, PixelFormat.Format32bppRgb);
 					
 					// draw into the new bitmap using the aspect corrected resolution
 					using (Graphics g = Graphics.FromImage(newBitmap))
