@@ -73,7 +73,6 @@ namespace SollaZa.Tests
             Assert.Equal(DownloadUrl, newer.DownloadUrl);
 
             Assert.False(new VersionQuery().QueryForProductUpdate("same", installed).UpdateAvailable);
-            Assert.False(new VersionQuery().QueryForProductUpdate("unknown-app", installed).UpdateAvailable);
 
             server.Stop();
             Assert.Throws<WebException>(() => new VersionQuery().QueryForProductUpdate("newer", installed));

@@ -1,43 +1,24 @@
 using System;
-using System.Reactive.Subjects;
 
 namespace SollaZa.NewRecordingStudio
 {
     /// <summary>
-    /// Holds a value that the code sets and others watch. CurrentAndFuture replays the current
-    /// value to each new subscriber and then emits every change; setting an equal value, by
-    /// object.Equals, emits nothing.
+    /// A MemoryCell under the name the recording state and the bindings use: CurrentAndFuture is
+    /// its FromNow.
     /// </summary>
-    public class ObservableValue<T>
+    public class ObservableValue<T> : MemoryCell<T>
     {
-        private BehaviorSubject<T> currentAndFuture;
-
         public IObservable<T> CurrentAndFuture
         {
             get
             {
-                return currentAndFuture;
-            }
-        }
-
-        public T Value
-        {
-            get
-            {
-                return currentAndFuture.Value;
-            }
-            set
-            {
-                if (!object.Equals(value, currentAndFuture.Value))
-                {
-                    currentAndFuture.OnNext(value);
-                }
+                return FromNow;
             }
         }
 
         public ObservableValue(T initialValue)
+            : base(initialValue)
         {
-            currentAndFuture = new BehaviorSubject<T>(initialValue);
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Windows.Media.Imaging;
 using Drawing2D;
 using SollaZa.Model.Document;
 using WeatherMap;
@@ -25,16 +24,11 @@ namespace SollaZa.Rendering2
         const float TickerMinimumTextHeight = 4;
         const double TickerUnitsPerSecond = 150;
 
-        IDrawingFactory factory;
         GDIBitmapCache imageCache;
         FontCache fontCache;
 
-        BitmapSource lastWatermarkSource;
-        Bitmap watermarkBitmap;
-
         public OverlayRendering(IDrawingFactory factory, GDIBitmapCache imageCache, FontCache fontCache)
         {
-            this.factory = factory;
             this.imageCache = imageCache;
             this.fontCache = fontCache;
         }
@@ -49,9 +43,9 @@ namespace SollaZa.Rendering2
 
             float scale = frame.outputHeight / EditorHeight;
 
-            if (project.ShowWatermark && project.WatermarkImage != null)
+            if (project.ShowWatermark && project.WatermarkGDISource != null)
             {
-                RenderWatermark(frame, rt, project.WatermarkImage, project.WatermarkLocation, scale);
+                RenderWatermark(frame, rt, project.WatermarkGDISource, project.WatermarkLocation, scale);
             }
             if (project.ShowTimestamp)
             {
@@ -63,14 +57,8 @@ namespace SollaZa.Rendering2
             }
         }
 
-        void RenderWatermark(VideoFrameDesc frame, IRenderTarget rt, BitmapSource source, WatermarkLocation location, float scale)
+        void RenderWatermark(VideoFrameDesc frame, IRenderTarget rt, Bitmap watermarkBitmap, WatermarkLocation location, float scale)
         {
-            // The image is converted again only when the project holds another one.
-            if (!object.ReferenceEquals(source, lastWatermarkSource))
-            {
-                lastWatermarkSource = source;
-                watermarkBitmap = source.ToBitmap();
-            }
             var bitmap = imageCache.Get(watermarkBitmap);
 
             // Shrunk to fit the editor's maximum size, never enlarged.
