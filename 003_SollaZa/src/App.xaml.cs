@@ -115,17 +115,18 @@ namespace SollaZa
             };
             loadingWindow.Show();
 
-            string[] args = e.Args;
-            Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => Start(loadingWindow, args)));
+            Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => Start(loadingWindow)));
         }
 
-        private void Start(Window loadingWindow, string[] args)
+        private void Start(Window loadingWindow)
         {
             MapLibrary = new MapLibrary();
             SymbolLibrary = new SymbolLibrary();
             Project = new Project();
             SymbolLibrary.Project = Project;
             Project.TemperatureScaleChanged += ProjectEdited;
+            // A slide reorder is written to the slide list outside the command buffer.
+            Project.Maps.CollectionChanged += ProjectEdited;
             CommandBuffer = new CommandBuffer();
             CommandBuffer.Changed += ProjectEdited;
             mediator = new Mediator();
@@ -141,12 +142,6 @@ namespace SollaZa
             MainWindow = mainWindow;
             mainWindow.Show();
             loadingWindow.Close();
-
-            string projectFile = args.FirstOrDefault(arg => string.Equals(Path.GetExtension(arg), ".ksicp", StringComparison.OrdinalIgnoreCase));
-            if (projectFile != null)
-            {
-                FileViewModel.SafeLoad(projectFile);
-            }
         }
 
         protected override void OnExit(ExitEventArgs e)
@@ -208,6 +203,7 @@ namespace SollaZa
         {
             Project oldProject = Project;
             oldProject.TemperatureScaleChanged -= ProjectEdited;
+            oldProject.Maps.CollectionChanged -= ProjectEdited;
             Project = project;
             SymbolLibrary.Project = project;
             FileName = fileName;
@@ -217,6 +213,7 @@ namespace SollaZa
                 ProjectChanged(this, new ProjectChangeEventArgs(oldProject, project));
             }
             project.TemperatureScaleChanged += ProjectEdited;
+            project.Maps.CollectionChanged += ProjectEdited;
             Unsaved = false;
         }
 

@@ -18,8 +18,13 @@ namespace DirectShowLib
     /// <summary>
     /// No capture hardware is present, so every category is empty: S_FALSE and no enumerator.
     /// </summary>
-    public class CreateDevEnum : ICreateDevEnum
+    public class CreateDevEnum : ComObject, ICreateDevEnum
     {
+        static CreateDevEnum()
+        {
+            ExtensibleClassFactory.RegisterObjectCreationCallback(NativeUnknown.Create);
+        }
+
         public int CreateClassEnumerator(Guid pType, out IEnumMoniker ppEnumMoniker, CDef dwFlags)
         {
             ppEnumMoniker = null;

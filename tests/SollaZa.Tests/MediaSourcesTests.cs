@@ -272,5 +272,14 @@ namespace SollaZa.Tests
             Assert.Equal(long.MaxValue, Internal("DeviceHelpers", "GetMinFrameInterval", pin));
             Assert.Equal(0L, Internal("DeviceHelpers", "GetMaxFrameInterval", pin));
         }
+
+        [Fact]
+        public void DeviceEnumeration_WithNoCapture_FindsNoDevices()
+        {
+            foreach (var category in new[] { FilterCategory.VideoInputDevice, FilterCategory.AudioInputDevice })
+            {
+                Assert.Empty((System.Collections.IEnumerable)Internal("DeviceEnumeration", "GetDevicesInCategory", category));
+            }
+        }
     }
 }

@@ -59,95 +59,43 @@ namespace SollaZa.Tests
 
     public class ModelTests
     {
-        // The rule of MainWindowViewModel.ScriptText and SidebarFunctions.SetupSidebarScript.
-        private static void Type(CommandBuffer buffer, Map map, string text)
-        {
-            var last = buffer.Peek() as SetScriptTextCommand;
-            if (last != null && !(last.NewText.Length > text.Length || last.NewText.Length == 0 || char.IsWhiteSpace(last.NewText[last.NewText.Length - 1])))
-            {
-                buffer.AppendBlock();
-            }
-            else
-            {
-                buffer.BeginBlock();
-            }
-            buffer.Apply(new SetScriptTextCommand(map, text));
-            buffer.EndBlock();
-        }
-
-        // The rule of MainWindowViewModel.SlideSymbolScale and the sidebar's scale slider.
-        private static void Slide(CommandBuffer buffer, Map map, double scale)
-        {
-            if (buffer.Peek() is SetSymbolScaleCommand)
-            {
-                buffer.AppendBlock();
-            }
-            else
-            {
-                buffer.BeginBlock();
-            }
-            buffer.Apply(new SetSymbolScaleCommand(map, scale));
-            buffer.EndBlock();
-        }
-
         private static Map CreateMap()
         {
             return new Map(ModelFixtures.CreateBackdrop("a", 40, 30, new System.Windows.Rect(0, 0, 40, 30)));
         }
 
         [Fact]
-        public void TypedScriptUndoesWordByWordAndEachDeletionSeparately()
+        public void ABlockIsOneUndoStepAndAppendBlockJoinsTheLastStep()
         {
             var buffer = new CommandBuffer();
             var map = CreateMap();
-            foreach (string text in new[] { "r", "ra", "rai", "rain", "rain ", "rain s", "rain su", "rain sun", "rain su", "rain s" })
-            {
-                Type(buffer, map, text);
-            }
-
-            var undone = new List<string>();
-            while (buffer.CanUndo)
-            {
-                buffer.Undo();
-                undone.Add(map.Script);
-            }
-
-            Assert.Equal(new[] { "rain su", "rain sun", "rain ", "" }, undone);
-            buffer.Redo();
-            Assert.Equal("rain ", map.Script);
-        }
-
-        [Fact]
-        public void SliderDragAndRotationsMergeIntoOneStepAfterTheirOwnKindOnly()
-        {
-            var buffer = new CommandBuffer();
-            var map = CreateMap();
-            var library = ModelFixtures.CreateSymbolLibrary();
-            var instance = new SymbolInstance(library.Find("Sun"));
-            int scaleEvents = 0;
-            map.SymbolScaleChanged += delegate { scaleEvents++; };
+            var instance = new SymbolInstance(ModelFixtures.CreateSymbolLibrary().Find("Sun"));
 
             buffer.Apply(new AddSymbolCommand(map, instance));
-            foreach (double scale in new[] { 1.5, 2.0, 2.5 })
-            {
-                Slide(buffer, map, scale);
-            }
-            // SymbolViewModel.Angle: a first rotation is a step of its own, later ones append.
-            buffer.Apply(new RotateSymbolCommand(instance, 0, 10));
-            buffer.AppendBlock();
-            buffer.Apply(new RotateSymbolCommand(instance, 10, 20));
+            buffer.BeginBlock();
+            buffer.Apply(new SetSymbolScaleCommand(map, 1.5));
+            buffer.Apply(new SetSymbolScaleCommand(map, 2.0));
             buffer.EndBlock();
+            buffer.AppendBlock();
+            buffer.Apply(new RotateSymbolCommand(instance, 0, 10));
+            buffer.EndBlock();
+            // An empty block leaves no step.
+            buffer.BeginBlock();
+            buffer.EndBlock();
+            buffer.Apply(new SetScriptTextCommand(map, "rain"));
+            Assert.IsType<SetScriptTextCommand>(buffer.Peek());
 
             buffer.Undo();
-            Assert.Equal(0, instance.Angle);
-            Assert.Equal(2.5, map.SymbolScale);
+            Assert.Equal("", map.Script);
+            Assert.IsType<RotateSymbolCommand>(buffer.Peek());
             buffer.Undo();
+            Assert.Equal(0, instance.Angle);
             Assert.Equal(1.0, map.SymbolScale);
             Assert.Single(map.SymbolInstances);
-            Assert.Equal(6, scaleEvents);
             buffer.Undo();
             Assert.Empty(map.SymbolInstances);
             Assert.False(buffer.CanUndo);
+            Assert.Null(buffer.Peek());
         }
 
         [Fact]

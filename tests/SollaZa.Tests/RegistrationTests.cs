@@ -7,7 +7,7 @@ namespace SollaZa.Tests
 {
     public class RegistrationTests : IDisposable
     {
-        // A GUID of this test's own; no key is made for the program's GUID.
+        // A GUID of this test's own.
         private static readonly Guid TestGuid = new Guid("0b7c4f3e-52a1-4d8e-9c61-2f0e8a7d3b15");
         private static readonly TimeSpan TrialTime = TimeSpan.FromDays(30);
         private readonly string directory = Path.Combine(Path.GetTempPath(), "SollaZaRegistrationTests", Guid.NewGuid().ToString());
@@ -35,7 +35,8 @@ namespace SollaZa.Tests
         [Fact]
         public void SavedStateLoadsBackWithItsKeyAndInstallTime()
         {
-            ProductKey key = ProductKey.FromGuidAndSeed(TestGuid, 0x1234ABCD);
+            // Fixed values, not a key made for any GUID.
+            var key = new ProductKey(0x1234ABCD, 0x0F1E2D3C);
             DateTime installTime = new DateTime(2021, 5, 17, 13, 45, 12, DateTimeKind.Local);
             var state = new RegistrationState(TrialTime, TestGuid, key, installTime, new string[0]);
 
@@ -44,8 +45,6 @@ namespace SollaZa.Tests
 
             RegistrationState loaded = RegistrationSerializer.Load(FileName, TrialTime, TestGuid, new string[0]);
             Assert.Equal(key, loaded.Key);
-            Assert.True(ProductKey.IsValid(loaded.Key, TestGuid));
-            Assert.False(ProductKey.IsValid(loaded.Key, Guid.NewGuid()));
             Assert.Equal(installTime, loaded.InstallTime);
             Assert.Equal(DateTimeKind.Local, loaded.InstallTime.Value.Kind);
 

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Threading;
 using System.IO;
+using Apitron.PDF.Rasterizer;
 using Microsoft.Win32;
 using System.Threading;
 using SollaZa.View;
