@@ -42,6 +42,7 @@ namespace SollaZa
 
         private UIElement clickedElement;
         private UIElement draggingElement;
+        private Cursor dragCursor;
         private System.Windows.Point clickPos;
 
         private double elementHeight;
@@ -155,7 +156,9 @@ namespace SollaZa
                 // Render the element to use as the mouse cursor
                 BitmapSource elementBmp = RenderElement(element, elemWidth, elemHeight);
 
-                Cursor cursor = CursorBuilder.FromBitmap(LorsaRix.Common.DrawingUtil.ToBitmap(elementBmp));
+                using (var cursorBitmap = LorsaRix.Common.DrawingUtil.ToBitmap(elementBmp))
+                    dragCursor = CursorBuilder.FromBitmap(cursorBitmap);
+                Cursor cursor = dragCursor;
 
                 // The drag image is shown by swapping the main window cursor; EndDrag resets it to
                 // the arrow.
@@ -189,6 +192,7 @@ namespace SollaZa
 
             this.ReleaseMouseCapture();
             Application.Current.MainWindow.Cursor = Cursors.Arrow;
+            dragCursor?.Dispose();
 
             this.InvalidateMeasure();
 
@@ -232,8 +236,8 @@ namespace SollaZa
             if (element is FrameworkElement)
             {
                 fe = element as FrameworkElement;
-                oldWidth = fe.ActualWidth;
-                oldHeight = fe.ActualHeight;
+                oldWidth = fe.Width;
+                oldHeight = fe.Height;
 
                 fe.Width = elemWidth;
                 fe.Height = elemHeight;
@@ -263,8 +267,8 @@ namespace SollaZa
             element.Opacity = oldOpacity;
             if (fe != null)
             {
-                // Restoring the ActualWidth and ActualHeight read earlier sets fixed sizes even if
-                // the element was auto-sized before.
+                // Restoring the Width and Height read earlier keeps an auto-sized element (NaN)
+                // auto-sized.
                 fe.Width = oldWidth;
                 fe.Height = oldHeight;
             }

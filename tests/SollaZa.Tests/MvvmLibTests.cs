@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using SollaZa.MVVMLib;
 using Xunit;
@@ -84,6 +86,25 @@ namespace SollaZa.Tests
             Assert.Equal(new[] { "a", "c" }, mru.ToArray());
             Assert.False(mru.Remove("missing"));
             Assert.Equal(1, changes);
+        }
+
+        [Fact]
+        public void ListProxiesFollowAMoveAndAReplaceInTheSource()
+        {
+            var source = new ObservableCollection<string>(new[] { "a", "b", "c", "d" });
+            var proxy = new ListProxy<string, Tuple<string>>(source, s => Tuple.Create(s), p => p.Item1);
+            var readOnlyProxy = new ReadOnlyListProxy<string, Tuple<string>>(source, s => Tuple.Create(s));
+            var proxyOfB = proxy[1];
+
+            source.Move(1, 3);
+            Assert.Equal(new[] { "a", "c", "d", "b" }, proxy.Select(p => p.Item1));
+            Assert.Same(proxyOfB, proxy[3]);
+            Assert.Equal(new[] { "a", "c", "d", "b" }, readOnlyProxy.Select(p => p.Item1));
+
+            source[2] = "x";
+            Assert.Equal(new[] { "a", "c", "x", "b" }, proxy.Select(p => p.Item1));
+            Assert.Equal(new[] { "a", "c", "x", "b" }, readOnlyProxy.Select(p => p.Item1));
+            Assert.Equal("x", readOnlyProxy.ContainerForItem("x").Item1);
         }
     }
 }

@@ -59,6 +59,8 @@ namespace SollaZa.MVVMLib
             : base(adornedElement)
         {
             this.child = child;
+            this.AddLogicalChild(child);
+            this.AddVisualChild(child);
         }
 
         /// <summary>

@@ -68,14 +68,18 @@ namespace SollaZa.NewRecordingStudio
             }
             else
             {
-                return hasValue.GetHashCode() ^ value.GetHashCode();
+                return hasValue.GetHashCode() ^ (value == null ? 0 : value.GetHashCode());
             }
         }
 
         public override bool Equals(object obj)
         {
             // A bare T compares equal to a Maybe holding an equal value, so Some(5).Equals(5) is
-            // true.
+            // true. Null equals nothing.
+            if (obj == null)
+            {
+                return false;
+            }
             if (obj.GetType().Equals(typeof(T)))
             {
                 if (hasValue)

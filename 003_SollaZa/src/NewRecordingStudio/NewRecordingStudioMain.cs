@@ -36,12 +36,15 @@ namespace SollaZa.NewRecordingStudio {
             // Registered before the controller starts so the capture is disposed on cancel even if
             // setup later fails.
             lifetimeSource.Token.Register(capture.Dispose);
-            new RSWindowController(view, lifetimeSource.Token, state, capture);
+            try {
+                new RSWindowController(view, lifetimeSource.Token, state, capture);
 
-            view.ShowDialog();
-            // Cancel only after ShowDialog returns, that is once the window has closed, so nothing
-            // is torn down while the window is still in use.
-            lifetimeSource.Cancel();
+                view.ShowDialog();
+            } finally {
+                // Cancel only after ShowDialog returns, that is once the window has closed, so
+                // nothing is torn down while the window is still in use; also when either throws.
+                lifetimeSource.Cancel();
+            }
         }
 
         /// <summary>

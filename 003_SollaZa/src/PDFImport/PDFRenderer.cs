@@ -36,8 +36,9 @@ namespace SollaZa.PDFImport
             worker.DoWork += (s, e) =>
             {
                 // The stream stays open for the whole loop because pages are read from the
-                // document lazily.
-                using (FileStream fileStream = new FileStream(path, FileMode.Open))
+                // document lazily. Reading is all it needs, so a read-only file or one open in
+                // another program imports too.
+                using (FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
 
                     var document = new Document(fileStream);

@@ -86,8 +86,10 @@ namespace SollaZa.Rendering2
             // reallocating on every frame.
             rt = SizeHelpers.EnsureRenderTargetSize(factory, rt, frame.outputWidth, frame.outputHeight);
             cameraBitmap = SizeHelpers.EnsureBitmapSize(factory, cameraBitmap, frame.inputWidth, frame.inputHeight, ImageFormat.Argb32);
-            // Row stride is inputWidth * 4 because the camera frame is tightly packed BGRA.
-            cameraBitmap.SetData(new DataBuffer(frame.sourceFrame, frame.inputWidth * frame.inputHeight * 4), frame.inputWidth * 4, frame.flipInput);
+            // Row stride is inputWidth * 4 because the camera frame is tightly packed BGRA. With no
+            // camera frame there is nothing to copy.
+            if (frame.sourceFrame != IntPtr.Zero)
+                cameraBitmap.SetData(new DataBuffer(frame.sourceFrame, frame.inputWidth * frame.inputHeight * 4), frame.inputWidth * 4, frame.flipInput);
 
             rt.BeginDraw();
 

@@ -30,6 +30,8 @@ namespace SollaZa.Uploading
 			{
 				YoutubeApi.DoUpload(filePath, result.Uri, progress =>
 				{
+					// A cancel stops the running upload at its next chunk.
+					cancellation.ThrowIfCancellationRequested();
 					// Notify main thread of upload progress
 					dispatcher.BeginInvoke(progressCallback, progress);
 				});

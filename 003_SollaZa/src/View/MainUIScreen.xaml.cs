@@ -34,11 +34,13 @@ namespace SollaZa.View
             GuiException.ProgramName = "SollaZa";
             // Opens or creates HKCU\Software\SollaZa\1.0 step by step, keeping the
             // final key writable.
-            _registryKey = Registry.CurrentUser.OpenSubKey("Software", true);
-            _registryKey.CreateSubKey("SollaZa");
-            _registryKey = _registryKey.OpenSubKey("SollaZa", true);
-            _registryKey.CreateSubKey("1.0");
-            _registryKey = _registryKey.OpenSubKey("1.0", true);
+            // Each key opened or created on the way is closed again.
+            using (RegistryKey software = Registry.CurrentUser.OpenSubKey("Software", true))
+            using (RegistryKey sollaZa = software.CreateSubKey("SollaZa"))
+            {
+                sollaZa.CreateSubKey("1.0").Close();
+                _registryKey = sollaZa.OpenSubKey("1.0", true);
+            }
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -204,6 +206,7 @@ namespace SollaZa.View
                 };
             app.ProjectChanged += (a, b) => refreshSidebarEnabled();
             app.SelectedSlideIndexChanged += (a, b) => refreshSidebarEnabled();
+            refreshSidebarEnabled();
 
             return mainUIScreen;
         }

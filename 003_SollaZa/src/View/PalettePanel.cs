@@ -27,6 +27,9 @@ namespace SollaZa.View
             double areaPerElementSquared = Math.Sqrt(areaPerElement);
 
             int numCols = (int)Math.Round(regionSize.Width / areaPerElementSquared);
+            // A tall, narrow region still gets one column, so nothing divides by zero.
+            if (numCols == 0)
+                numCols = 1;
             int numRows = (int)Math.Ceiling(numItems / (double)numCols);
 
             double itemWidth = Math.Min(regionSize.Width / numCols, regionSize.Height / numRows);

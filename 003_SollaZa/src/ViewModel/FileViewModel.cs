@@ -275,17 +275,15 @@ namespace SollaZa.ViewModel
             // A layout that has a file name is saved straight to it with no dialog.
             if (((App)App.Current).FileName != null)
             {
-                SafeSave(((App)App.Current).FileName);
-                // True is returned even when SafeSave hit an error and showed a message, because
-                // SafeSave reports failures only through dialogs.
-                return true;
+                // False is returned when SafeSave hit an error and showed a message, so the
+                // pending New, Open or Close stops.
+                return SafeSave(((App)App.Current).FileName);
             }
             else
             {
                 if (sfd.ShowDialog() == true)
                 {
-                    SafeSave(sfd.FileName);
-                    return true;
+                    return SafeSave(sfd.FileName);
                 }
                 else
                 {
@@ -366,11 +364,12 @@ namespace SollaZa.ViewModel
         /// This is the same error mapping as SafeLoad, except that a FormatException cannot occur
         /// when writing.
         /// </summary>
-        private void SafeSave(string filename)
+        private bool SafeSave(string filename)
         {
             try
             {
                 ((App)App.Current).Save(filename);
+                return true;
             }
             catch (System.IO.FileNotFoundException)
             {
@@ -392,6 +391,7 @@ namespace SollaZa.ViewModel
             {
                 ProjectDialogBoxes.ShowFileError(filename);
             }
+            return false;
         }
 
     }

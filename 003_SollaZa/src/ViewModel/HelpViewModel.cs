@@ -125,14 +125,16 @@ namespace SollaZa.ViewModel
 
         private void ViewManual()
         {
+            // This opens the manual with the shell's associated viewer, from the application
+            // folder.
+            string manual = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Manual.pdf");
             try
             {
-                // This opens the manual with the shell's associated viewer, resolved against the
-                // current working directory.
-                Process.Start("Manual.pdf");
+                Process.Start(manual);
             }
             catch (Win32Exception)
             {
+                ProjectDialogBoxes.ShowFileNotFound(manual);
             }
         }
 

@@ -133,13 +133,12 @@ namespace SollaZa.ViewModel
             // MapViewModel, so the dragged map is looked up by reference.
             int oldIndex = project.Maps.IndexOf(map.Map);
             // InsertIndex counts the dragged slide's old position, so moving down needs one
-            // subtracted. Example: dragging slide 1 to InsertIndex 4 in five slides removes it
+            // subtracted. Example: dragging slide 1 to InsertIndex 4 in five slides takes it out
             // first, and it lands at index 3.
             int newIndex = oldIndex >= dropInfo.InsertIndex ? dropInfo.InsertIndex : dropInfo.InsertIndex - 1;
-            project.Maps.Remove(map.Map);
-            project.Maps.Insert(newIndex, map.Map);
-            // The selection follows the moved slide. The removal above has already run
-            // Maps_CollectionChanged, which may queue its own selection change.
+            project.Maps.Move(oldIndex, newIndex);
+            // The selection follows the moved slide. A move is no removal, so
+            // Maps_CollectionChanged queues no selection change of its own.
             app.SelectedSlideIndex = newIndex;
         }
 

@@ -119,12 +119,12 @@ namespace SollaZa.ViewModel
 
         private void timer_Tick(object sender, EventArgs e)
         {
-           
+            int now = TickCount.AsNonNegative;
 
             foreach (SymbolViewModel svm in Symbols)
             {
                 // Every symbol gets the same clock value, so the animations stay in step.
-                svm.SetTime(TickCount.AsNonNegative);
+                svm.SetTime(now);
                
             }
         }

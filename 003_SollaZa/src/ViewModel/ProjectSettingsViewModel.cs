@@ -48,8 +48,8 @@ namespace SollaZa.ViewModel
             }
             set
             {
-                OnPropertyChanged("ShowWatermark");
                 app.Project.ShowWatermark = value;
+                OnPropertyChanged("ShowWatermark");
                 mediator.NotifyColleagues("WatermarkChanged", null);
             }
         }
@@ -72,8 +72,8 @@ namespace SollaZa.ViewModel
             get { return app.Project.ShowNewsTicker; }
             set
             {
-                OnPropertyChanged("ShowNewsTicker");
                 app.Project.ShowNewsTicker = value;
+                OnPropertyChanged("ShowNewsTicker");
                 mediator.NotifyColleagues("NewsTickerChanged", null);
             }
         }
@@ -83,8 +83,8 @@ namespace SollaZa.ViewModel
             get { return app.Project.NewsTickerText; }
             set
             {
-                OnPropertyChanged("NewsTickerText");
                 app.Project.NewsTickerText = value;
+                OnPropertyChanged("NewsTickerText");
                 mediator.NotifyColleagues("NewsTickerChanged", null);
             }
         }
@@ -107,8 +107,8 @@ namespace SollaZa.ViewModel
             get { return app.Project.ShowTimestamp; }
             set
             {
-                OnPropertyChanged("ShowTimestamp");
                 app.Project.ShowTimestamp = value;
+                OnPropertyChanged("ShowTimestamp");
                 mediator.NotifyColleagues("TimestampChanged", null);
             }
         }
@@ -118,8 +118,8 @@ namespace SollaZa.ViewModel
             get { return app.Project.Timestamp; }
             set
             {
-                OnPropertyChanged("Timestamp");
                 app.Project.Timestamp = value;
+                OnPropertyChanged("Timestamp");
                 mediator.NotifyColleagues("TimestampChanged", null);
             }
         }

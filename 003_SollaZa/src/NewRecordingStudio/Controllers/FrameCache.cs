@@ -32,9 +32,11 @@ namespace SollaZa.NewRecordingStudio.Controllers
 			
 			// copy the bitmap data into the source, and show!
 			liveFrameCache.Lock();
-			// The frame data must be Bgr24 and its length must fit the back buffer, because the
-			// copy has no bounds check.
-			CopyMemory(liveFrameCache.BackBuffer, frame.Data, (uint)frame.DataLength);
+			// The frame data must be tightly packed Bgr24; each row goes to the start of its
+			// padded back buffer row, because the copy has no bounds check.
+			int rowLength = frame.Width * 3;
+			for (int y = 0; y < frame.Height; y++)
+				CopyMemory(liveFrameCache.BackBuffer + y * liveFrameCache.BackBufferStride, frame.Data + y * rowLength, (uint)rowLength);
 			// The whole image is marked dirty so WPF redraws all of it.
 			liveFrameCache.AddDirtyRect(new System.Windows.Int32Rect(
 				0, 0, (int)liveFrameCache.PixelWidth, (int)liveFrameCache.PixelHeight));

@@ -80,7 +80,7 @@ namespace SollaZa.NewRecordingStudio.Controllers
                         }
                     }));
                 }
-                catch (ApplicationException) { }
+                catch (ApplicationException e) { MessageBox.Show(e.Message); }
             }));
         }
     }

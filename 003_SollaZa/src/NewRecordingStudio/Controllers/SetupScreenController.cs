@@ -132,7 +132,7 @@ namespace SollaZa.NewRecordingStudio.Controllers
                     // Frame buffers are stored bottom-up, so the row is flipped; this happens
                     // after scaling into the zoomed rectangle and before clamping, so the clamp
                     // applies to the flipped row.
-                    pickY = vf.Height - pickY;
+                    pickY = vf.Height - 1 - pickY;
 
                     // Clamping keeps the sampled pixel inside the visible rectangle even when the
                     // click lands on its edge or rounding pushes it one past the last row or
@@ -299,6 +299,9 @@ namespace SollaZa.NewRecordingStudio.Controllers
             // so no stale frame stays in the state.
             result += new AnonymousDisposable(() =>
             {
+                // A feed rebuild still queued on the dispatcher finds the flag cleared and opens
+                // no new stream.
+                feedNeedsUpdate = false;
                 if (feedSub != null)
                 {
                     feedSub.Dispose();

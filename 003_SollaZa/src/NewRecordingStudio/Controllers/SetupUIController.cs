@@ -79,7 +79,7 @@ namespace SollaZa.NewRecordingStudio.Controllers
             // rebuilt when the type changes, and not when only the split side or the corner
             // changes.
             CompositingMode? lastMode = null;
-            var compositingModeSubscription = new CancellationTokenSource();
+            var compositingModeSubscription = CancellationTokenSource.CreateLinkedTokenSource(lifetime);
             model.compositingMode.FromNow.Subscribe(lifetime, value =>
                 {
                     setup.chromaOptionsCanvas.Visibility = (value.Type == CompositingMode.ChromaKey) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
@@ -88,11 +88,12 @@ namespace SollaZa.NewRecordingStudio.Controllers
                     {
                         lastMode = value.Type;
 
-                        // Cancelling here drops the sub-selection subscription for the previous
-                        // mode before a new one is made. Without it, the old handlers would keep
-                        // pushing values into the rebuilt combo.
+                        // Cancelling here drops the sub-selection subscription and listener for the
+                        // previous mode before new ones are made. Without it, the old handlers would
+                        // keep pushing values into the rebuilt combo and the model. The token also
+                        // ends with the lifetime.
                         compositingModeSubscription.Cancel();
-                        compositingModeSubscription = new CancellationTokenSource();
+                        compositingModeSubscription = CancellationTokenSource.CreateLinkedTokenSource(lifetime);
 
                         setup.compositingModeSub.Items.Clear();
 
@@ -115,10 +116,7 @@ namespace SollaZa.NewRecordingStudio.Controllers
                                         setup.compositingModeSub.SelectedValue = x.SplitScreenMode;
                                     }
                                 });
-                            // This listener is tied to the whole lifetime and not to
-                            // compositingModeSubscription. Each switch into split-screen therefore
-                            // adds another listener that stays attached.
-                            BindingListener.Listen(lifetime, setup.compositingModeSub, Selector.SelectedItemProperty, (SplitScreenMode subValue) =>
+                            BindingListener.Listen(compositingModeSubscription.Token, setup.compositingModeSub, Selector.SelectedItemProperty, (SplitScreenMode subValue) =>
                                 {
                                     // Type and PipCorner are copied from the current value so that
                                     // changing the split side does not reset them.
@@ -145,7 +143,7 @@ namespace SollaZa.NewRecordingStudio.Controllers
                                         setup.compositingModeSub.SelectedValue = x.PipCorner;
                                     }
                                 });
-                            BindingListener.Listen(lifetime, setup.compositingModeSub, Selector.SelectedItemProperty, (PipCorner subValue) =>
+                            BindingListener.Listen(compositingModeSubscription.Token, setup.compositingModeSub, Selector.SelectedItemProperty, (PipCorner subValue) =>
                                 {
                                     model.compositingMode.Value = new RecordingCompositingMode
                                     {

@@ -15,12 +15,14 @@ namespace SollaZa.NewRecordingStudio.Controllers
         /// </summary>
         public static void SetPreviewFrame(RecordingState state, RefCounted<VideoFrame> frame)
         {
+            // The new frame is referenced first, so setting the frame already held does not free
+            // it before its AddRef.
+            frame?.AddRef();
+
             if (state.lastPreviewFrame.GetValue() != null)
             {
                 state.lastPreviewFrame.GetValue().Release();
             }
-
-            frame?.AddRef();
                 
             state.lastPreviewFrame.SetValue(frame);
         }

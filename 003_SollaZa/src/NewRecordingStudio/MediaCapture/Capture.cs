@@ -61,7 +61,7 @@ namespace SollaZa.NewRecordingStudio.MediaCapture
 		/// </summary>
 		public IDisposable ObserveVideoStream(int videoStreamId, VideoStreamFormat format, double fps, int bufferSize, Dispatcher dispatcher, Action<Tuple<RefCounted<VideoFrame>, TimeSpan>> onFrame)
 		{
-			var queue = new Queue<VideoFrame>();
+			var queue = new Queue<Tuple<VideoFrame, TimeSpan>>();
 			
 			// Timestamps are wall-clock time since the first frame, which is stamped zero.
 			DateTime firstFrame = DateTime.UtcNow;
@@ -77,10 +77,10 @@ namespace SollaZa.NewRecordingStudio.MediaCapture
 				}
 				
 				lock (queue) {
-					queue.Enqueue (BufferBuilders.MakeVideoFrame (frame));
+					queue.Enqueue (new Tuple<VideoFrame, TimeSpan> (BufferBuilders.MakeVideoFrame (frame), frameTimestamp));
 					while (queue.Count > bufferSize) {
 						var oldestFrame = queue.Dequeue ();
-						oldestFrame.Dispose ();
+						oldestFrame.Item1.Dispose ();
 					}
 				}
 
@@ -89,17 +89,25 @@ namespace SollaZa.NewRecordingStudio.MediaCapture
 				dispatcher.BeginInvoke (new Action(() => {
 					// Get the latest frame
 					RefCounted<VideoFrame> latestFrame = null;
+					TimeSpan latestTimestamp = TimeSpan.Zero;
 					lock (queue) {
+						// Frames older than the latest are dropped, so a dispatcher that runs behind
+						// shows the newest frame with its own timestamp.
+						while (queue.Count > 1) {
+							queue.Dequeue ().Item1.Dispose ();
+						}
 						if (queue.Any ()) {
 							// A dequeued frame becomes owned by the RefCounted wrapper and is no
 							// longer disposed by this queue.
-							latestFrame = queue.Dequeue ().RefCount ();
+							var latest = queue.Dequeue ();
+							latestFrame = latest.Item1.RefCount ();
+							latestTimestamp = latest.Item2;
 						}
 					}
 					
 					// present it
 					if (latestFrame != null) {
-						onFrame (new Tuple<RefCounted<VideoFrame>, TimeSpan> (latestFrame, frameTimestamp));
+						onFrame (new Tuple<RefCounted<VideoFrame>, TimeSpan> (latestFrame, latestTimestamp));
 					}
 				}), DispatcherPriority.Background);
 			};
@@ -112,10 +120,12 @@ namespace SollaZa.NewRecordingStudio.MediaCapture
 				if (subscription != null) {
 					subscription.Dispose();
 				}
-				foreach (var queuedItem in queue) {
-					queuedItem.Dispose();
+				lock (queue) {
+					foreach (var queuedItem in queue) {
+						queuedItem.Item1.Dispose();
+					}
+					queue.Clear();
 				}
-				queue.Clear();
 			});
 		}
 		

@@ -27,10 +27,11 @@ namespace SollaZa.NewRecordingStudio.View {
             bool firstTrigger = true;
             T lastValue = default(T);
             // A null value always reaches the handler, even when repeated; other values are passed
-            // on only the first time or when they differ from the last one passed.
+            // on only the first time, after a null, or when they differ from the last one passed.
             EventHandler internalHandler = (sender, args) => {
                 var maybeValue = obj.GetValue(property);
                 if (object.Equals(maybeValue, null)) {
+                    firstTrigger = true;
                     handler(default(T));
                 } else {
                     T value = (T)maybeValue;

@@ -35,6 +35,13 @@ namespace SollaZa.NewRecordingStudio.View {
                 var stateForKey = newState.First(x => x.Item1.Equals(key));
                 selector.Items.Add(new UICollectionItem<TKey, TValue>(stateForKey.Item1, stateForKey.Item2));
             }
+            // replace items whose value changed, in place
+            foreach (var state in newState) {
+                var item = CurrentItems<TKey, TValue>(selector).First(x => x.Key.Equals(state.Item1));
+                if (!object.Equals(item.Value, state.Item2)) {
+                    selector.Items[selector.Items.IndexOf(item)] = new UICollectionItem<TKey, TValue>(state.Item1, state.Item2);
+                }
+            }
             // select an item
             if (!selectedKey.HasValue) {
                 selector.SelectedItem = null;

@@ -42,26 +42,28 @@ namespace SollaZa.Uploading.OAuth2
             // Get response
             try
             {
-                // Get the response stream
-                WebResponse response = wr.GetResponse();
-                requestStream = response.GetResponseStream();
+                // Get the response stream; the response is closed on every path.
+                using (WebResponse response = wr.GetResponse())
+                {
+                    requestStream = response.GetResponseStream();
 
-                // Open the stream using a StreamReader for easy access.
-                StreamReader reader = new StreamReader(requestStream);
-                // Read the content.
-                string result = reader.ReadToEnd();
+                    // Open the stream using a StreamReader for easy access.
+                    StreamReader reader = new StreamReader(requestStream);
+                    // Read the content.
+                    string result = reader.ReadToEnd();
 
-                // Cleanup the streams and the response.
-                reader.Close();
-                requestStream.Close();
-                response.Close();
+                    // Cleanup the streams and the response.
+                    reader.Close();
+                    requestStream.Close();
+                    response.Close();
 
-                return result;
+                    return result;
+                }
             }
-            catch
+            catch (Exception e)
             {
-                // Error
-                return "Error";
+                // The real cause goes to the caller, which reports ApplicationException.
+                throw new ApplicationException(e.Message, e);
             }
         }
     }

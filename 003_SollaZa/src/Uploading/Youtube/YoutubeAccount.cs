@@ -43,7 +43,7 @@ namespace SollaZa.Uploading.Youtube
 
 		public static UploadUriResult GenerateResumableUploadURI(string access_token, string youtubeDevKey, string title, string desc, string keywords, string category)
 		{
-			HttpWebRequest wr = (HttpWebRequest)WebRequest.Create(new Uri("http://uploads.gdata.youtube.com/resumable/feeds/api/users/default/uploads"));
+			HttpWebRequest wr = (HttpWebRequest)WebRequest.Create(new Uri("https://uploads.gdata.youtube.com/resumable/feeds/api/users/default/uploads"));
 			wr.ContentType = "application/atom+xml; charset=UTF-8";
 			wr.Headers.Add("Authorization", "Bearer " + access_token);
 			wr.Headers.Add("GData-Version", "2");
@@ -61,9 +61,11 @@ namespace SollaZa.Uploading.Youtube
 
 			try
 			{
-				WebResponse sendfullcontent = wr.GetResponse();
-				string location = sendfullcontent.Headers.Get("Location");
-				return new UploadUriResult(UploadUriResultType.Success, new Uri(location), null);
+				using (WebResponse sendfullcontent = wr.GetResponse())
+				{
+					string location = sendfullcontent.Headers.Get("Location");
+					return new UploadUriResult(UploadUriResultType.Success, new Uri(location), null);
+				}
 			}
 			catch (WebException e)
 			{
