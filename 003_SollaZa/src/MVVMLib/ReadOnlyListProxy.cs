@@ -118,8 +118,21 @@ namespace SollaZa.MVVMLib
                     oldItemsProxy.Add(newCollection[x + e.OldStartingIndex]);
                 }
                 newCollection.RemoveRange(e.OldStartingIndex, e.OldItems.Count);
-                OnCollectionChagned(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, oldItemsProxy, e.OldStartingIndex));
+                newCollection.InsertRange(e.NewStartingIndex, oldItemsProxy);
+                OnCollectionChagned(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Move, oldItemsProxy, e.NewStartingIndex, e.OldStartingIndex));
 
+            }
+            else if (e.Action == NotifyCollectionChangedAction.Replace)
+            {
+                var oldItemsProxy = newCollection.GetRange(e.OldStartingIndex, e.OldItems.Count);
+                var newItemsProxy = new List<ProxyType>();
+                foreach (SourceType sourceItem in e.NewItems)
+                {
+                    newItemsProxy.Add(proxyGenerator(sourceItem));
+                }
+                newCollection.RemoveRange(e.OldStartingIndex, e.OldItems.Count);
+                newCollection.InsertRange(e.NewStartingIndex, newItemsProxy);
+                OnCollectionChagned(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, newItemsProxy, oldItemsProxy, e.NewStartingIndex));
             }
             else if (e.Action == NotifyCollectionChangedAction.Reset)
             {
