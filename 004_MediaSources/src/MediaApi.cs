@@ -58,7 +58,7 @@ namespace MediaSources
     /// both video and audio gets two ids. None of the dictionaries are locked, so every call is
     /// expected on the thread that owns the notification window.
     /// </summary>
-    public class MediaApi
+    public class MediaApi : IDisposable
     {
         private IDisposable deviceNotifyHandle;
         private TextWriter log;
@@ -74,6 +74,14 @@ namespace MediaSources
             deviceNotifyHandle = DeviceNotifyStream.Create(() => { RefreshDevices(); });
             RefreshDevices();
             LogWrite("MediaApi intialisation complete");
+        }
+
+        /// <summary>
+        /// Ends the device notifications, whose callback would otherwise keep this instance alive.
+        /// </summary>
+        public void Dispose()
+        {
+            deviceNotifyHandle.Dispose();
         }
 
         private void LogWrite(string text)
@@ -445,7 +453,9 @@ namespace MediaSources
                 var data = devices[path];
                 devices.Remove(path);
                 ForceDisposeGraph(path);
-                DeviceHelpers.DisposeDeviceData(data);
+                // A device with no usable output pin is kept with null data.
+                if (data != null)
+                    DeviceHelpers.DisposeDeviceData(data);
 
                 // Remove any associated video stream.
                 if (videoStreams.Any(x => x.Value == path))

@@ -56,6 +56,9 @@ namespace DirectShowLib
         public int CopyProtectFlags;
         public int PictAspectRatioX;
         public int PictAspectRatioY;
+        public int ControlFlags;
+        public int Reserved2;
+        public BitmapInfoHeader BmiHeader;
     }
 
     [StructLayout(LayoutKind.Explicit)]

@@ -14,6 +14,7 @@ namespace SollaZa.Tests
         const int VFW_S_NO_STOP_TIME = 0x00040270;
         const int VFW_E_SAMPLE_TIME_NOT_SET = unchecked((int)0x80040249);
         const int E_FAIL = unchecked((int)0x80004005);
+        const int VFW_E_NOT_CONNECTED = unchecked((int)0x80040209);
         const long Start = 1234567;
 
         class FakeSample : IMediaSample
@@ -136,18 +137,24 @@ namespace SollaZa.Tests
             }
         }
 
-        [Fact]
-        public void VideoConfig_VideoInfo2_TakesPictureAspectRatio()
+        [Theory]
+        [InlineData(0, 0, 720, 576, 720, 576, true)]
+        [InlineData(1920, -1080, 0, 0, 1920, 1080, false)]
+        [InlineData(720, 576, 0, 0, 720, 576, true)]
+        public void VideoConfigAndBuffer_VideoInfo2_TakeItsBitmapHeaderAndPictureAspectRatio(
+            int bmiWidth, int bmiHeight, int right, int bottom, int width, int height, bool flip)
         {
-            var header = new VideoInfoHeader2 { SrcRect = Rect(0, 0, 720, 576), PictAspectRatioX = 16, PictAspectRatioY = 9 };
+            var header = new VideoInfoHeader2 { SrcRect = Rect(0, 0, right, bottom), PictAspectRatioX = 16, PictAspectRatioY = 9 };
+            header.BmiHeader.Width = bmiWidth;
+            header.BmiHeader.Height = bmiHeight;
             using (var format = new Format(FormatType.VideoInfo2, header))
             {
                 var config = new VideoConfig(format.Type);
+                var frame = (IVideoBuffer)Internal("VideoBuffer", null, new FakeSample(), format.Type);
 
-                Assert.Equal(720, config.MediaWidth);
-                Assert.Equal(576, config.MediaHeight);
-                Assert.Equal(16, config.XAspect);
-                Assert.Equal(9, config.YAspect);
+                var expected = new object[] { width, height, flip, 16, 9 };
+                Assert.Equal(expected, new object[] { config.MediaWidth, config.MediaHeight, config.VerticalFlip, config.XAspect, config.YAspect });
+                Assert.Equal(expected, new object[] { frame.MediaWidth, frame.MediaHeight, frame.VerticalFlip, frame.XAspect, frame.YAspect });
             }
         }
 
@@ -184,12 +191,14 @@ namespace SollaZa.Tests
             }
         }
 
-        [Fact]
-        public void VideoBuffer_OtherGetTimeFailureThrows()
+        [Theory]
+        [InlineData(E_FAIL)]
+        [InlineData(VFW_E_NOT_CONNECTED)]
+        public void VideoBuffer_OtherGetTimeFailureThrows(int hr)
         {
             using (var format = VideoInfo(320, 240, Rect(0, 0, 0, 0)))
             {
-                Assert.Throws<COMException>(() => Internal("VideoBuffer", null, new FakeSample { TimeResult = E_FAIL }, format.Type));
+                Assert.Throws<COMException>(() => Internal("VideoBuffer", null, new FakeSample { TimeResult = hr }, format.Type));
             }
         }
 
@@ -223,12 +232,14 @@ namespace SollaZa.Tests
             }
         }
 
-        [Fact]
-        public void AudioBuffer_OtherGetTimeFailureThrows()
+        [Theory]
+        [InlineData(E_FAIL)]
+        [InlineData(VFW_E_NOT_CONNECTED)]
+        public void AudioBuffer_OtherGetTimeFailureThrows(int hr)
         {
             using (var format = Wave(44100, 16, 1))
             {
-                Assert.Throws<COMException>(() => Internal("AudioBuffer", null, new FakeSample { TimeResult = E_FAIL }, format.Type, false));
+                Assert.Throws<COMException>(() => Internal("AudioBuffer", null, new FakeSample { TimeResult = hr }, format.Type, false));
             }
         }
 

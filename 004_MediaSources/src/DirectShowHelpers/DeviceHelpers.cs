@@ -94,9 +94,13 @@ namespace MediaSources.DirectShowHelpers
             else
             {
                 // An interleaved pin wins outright: the separate video and audio pins are then
-                // never stored, and their extra references taken above are not released here.
+                // never stored, so their extra references taken above are released here.
                 if (firstInterleavedPin != null)
                 {
+                    if (firstVideoPin != null)
+                        Marshal.ReleaseComObject(firstVideoPin);
+                    if (firstAudioPin != null)
+                        Marshal.ReleaseComObject(firstAudioPin);
                     data.interleavedPin = firstInterleavedPin;
                     data.supportedVideoFormats = GetSupportedFormats(firstInterleavedPin);
                 }
@@ -236,6 +240,7 @@ namespace MediaSources.DirectShowHelpers
             // A failed read or a missing value yields null rather than an exception, so the later
             // throw only runs when hr is already 0.
             hr = ((IPropertyBag)bagObj).Read("FriendlyName", out val, null);
+            Marshal.ReleaseComObject(bagObj);
             if (hr != 0 || val == null)
                 return null;
 
@@ -281,33 +286,38 @@ namespace MediaSources.DirectShowHelpers
                 )
             );
 
-            // The buffer is pinned so the driver can write into it. If GetStreamCaps or the action
-            // throws, Free is skipped and the handle stays pinned.
+            // The buffer is pinned so the driver can write into it. It is freed even if
+            // GetStreamCaps or the action throws.
             var configCapsBuf = GCHandle.Alloc(
                 new byte[sizeOfCapabilities],
                 GCHandleType.Pinned
             );
 
-            for (int i = 0; i < numberOfCapabilities; i++)
+            try
             {
-                AMMediaType mediaType;
-                DsError.ThrowExceptionForHR(
-                    streamConfig.GetStreamCaps(
-                        i,
-                        out mediaType,
-                        configCapsBuf.AddrOfPinnedObject()
-                    )
-                );
+                for (int i = 0; i < numberOfCapabilities; i++)
+                {
+                    AMMediaType mediaType;
+                    DsError.ThrowExceptionForHR(
+                        streamConfig.GetStreamCaps(
+                            i,
+                            out mediaType,
+                            configCapsBuf.AddrOfPinnedObject()
+                        )
+                    );
 
-                var configCaps = new VideoStreamConfigCaps();
-                Marshal.PtrToStructure(configCapsBuf.AddrOfPinnedObject(), configCaps);
+                    var configCaps = new VideoStreamConfigCaps();
+                    Marshal.PtrToStructure(configCapsBuf.AddrOfPinnedObject(), configCaps);
 
-                // The media type from GetStreamCaps is never freed here, so callers may keep a
-                // reference to it, as BuildVideoGrabber does.
-                action(mediaType, configCaps);
+                    // The media type from GetStreamCaps is never freed here, so callers may keep a
+                    // reference to it, as BuildVideoGrabber does.
+                    action(mediaType, configCaps);
+                }
             }
-
-            configCapsBuf.Free();
+            finally
+            {
+                configCapsBuf.Free();
+            }
         }
 
         public static void WithMediaTypes(IPin pin, Action<AMMediaType> action)

@@ -134,6 +134,7 @@ namespace MediaSources.DirectShowHelpers
             moniker.BindToStorage(null, null, ref pBag, out bagObj);
             var bag = (IPropertyBag)bagObj;
             int hr = bag.Read("WaveInId", out waveInId, null);
+            Marshal.ReleaseComObject(bagObj);
 
             // A moniker without a WaveInId, such as a video device, gives null rather than an
             // error.

@@ -43,31 +43,40 @@ namespace MediaSources.DirectShowHelpers
             ret.graphBuilder = (IGraphBuilder)new FilterGraph();
             ret.mediaControl = (IMediaControl)ret.graphBuilder;
             ret.mediaFilter = (IMediaFilter)ret.graphBuilder;
-            DsError.ThrowExceptionForHR(
-                ret.graphBuilder.AddFilter(ret.captureSource, "")
-            );
+            try
+            {
+                DsError.ThrowExceptionForHR(
+                    ret.graphBuilder.AddFilter(ret.captureSource, "")
+                );
 
-            if (interleavedPin != null)
-            {
-                BuildInterleavedGrabber(ret, interleavedPin, videoFormat, frameInterval);
-            }
-            else
-            {
-                if (videoPin != null)
+                if (interleavedPin != null)
                 {
-                    BuildVideoGrabber(ret, videoPin, videoFormat, frameInterval);
+                    BuildInterleavedGrabber(ret, interleavedPin, videoFormat, frameInterval);
+                }
+                else
+                {
+                    if (videoPin != null)
+                    {
+                        BuildVideoGrabber(ret, videoPin, videoFormat, frameInterval);
+                    }
+
+                    if (audioPin != null)
+                    {
+                        BuildAudioGrabber(ret, audioPin);
+                    }
                 }
 
-                if (audioPin != null)
-                {
-                    BuildAudioGrabber(ret, audioPin);
-                }
+                // A null sync source makes the graph run without a reference clock, so samples are
+                // delivered as soon as they arrive instead of being paced or dropped.
+                DsError.ThrowExceptionForHR(ret.mediaFilter.SetSyncSource(null));
+                DsError.ThrowExceptionForHR(ret.mediaControl.Run());
             }
-
-            // A null sync source makes the graph run without a reference clock, so samples are
-            // delivered as soon as they arrive instead of being paced or dropped.
-            DsError.ThrowExceptionForHR(ret.mediaFilter.SetSyncSource(null));
-            DsError.ThrowExceptionForHR(ret.mediaControl.Run());
+            catch
+            {
+                // A graph that fails to build is released, and with it the filters added to it.
+                DisposeGraph(ret);
+                throw;
+            }
             return ret;
         }
 
@@ -191,22 +200,27 @@ namespace MediaSources.DirectShowHelpers
             }
             catch { }
 
-            DsError.ThrowExceptionForHR(graph.graphBuilder.AddFilter(audioGrabber, ""));
-            DsError.ThrowExceptionForHR(graph.graphBuilder.Connect(audioPin, inPin));
+            try
+            {
+                DsError.ThrowExceptionForHR(graph.graphBuilder.AddFilter(audioGrabber, ""));
+                DsError.ThrowExceptionForHR(graph.graphBuilder.Connect(audioPin, inPin));
 
-            // Obtain negotiated media type
-            var negotiatedAudioMediaType = new AMMediaType();
-            DsError.ThrowExceptionForHR(
-                audioPin.ConnectionMediaType(negotiatedAudioMediaType)
-            );
+                // Obtain negotiated media type
+                var negotiatedAudioMediaType = new AMMediaType();
+                DsError.ThrowExceptionForHR(
+                    audioPin.ConnectionMediaType(negotiatedAudioMediaType)
+                );
 
-            // Save audio configuration for use with this graph
-            graph.audioConfig = new AudioConfig(negotiatedAudioMediaType);
+                // Save audio configuration for use with this graph
+                graph.audioConfig = new AudioConfig(negotiatedAudioMediaType);
 
-            // Use this negotiated media type just in case we fail to obtain one from IMediaSample::GetMediaType
-            fallbackMediaType = negotiatedAudioMediaType;
-
-            Marshal.ReleaseComObject(inPin);
+                // Use this negotiated media type just in case we fail to obtain one from IMediaSample::GetMediaType
+                fallbackMediaType = negotiatedAudioMediaType;
+            }
+            finally
+            {
+                Marshal.ReleaseComObject(inPin);
+            }
         }
 
         /// <summary>
@@ -221,21 +235,28 @@ namespace MediaSources.DirectShowHelpers
 
             AMMediaType format;
             DsError.ThrowExceptionForHR(audioStreamConfig.GetFormat(out format));
-            // Only WaveEx formats carry a byte rate; any other format leaves the allocator
-            // unchanged.
-            if (format.formatType == FormatType.WaveEx)
+            try
             {
-                var wfx = new WaveFormatEx();
-                Marshal.PtrToStructure(format.formatPtr, wfx);
-                int bufferSizeInBytes = wfx.nAvgBytesPerSec * bufferSizeMilliseconds / 1000;
-                var props = new AllocatorProperties();
-                props.cBuffers = -1;
-                props.cbBuffer = bufferSizeInBytes; // bytes per buffer
-                props.cbAlign = -1;
-                props.cbPrefix = -1;
-                DsError.ThrowExceptionForHR(
-                    audioBufferNego.SuggestAllocatorProperties(props)
-                );
+                // Only WaveEx formats carry a byte rate; any other format leaves the allocator
+                // unchanged.
+                if (format.formatType == FormatType.WaveEx)
+                {
+                    var wfx = new WaveFormatEx();
+                    Marshal.PtrToStructure(format.formatPtr, wfx);
+                    int bufferSizeInBytes = wfx.nAvgBytesPerSec * bufferSizeMilliseconds / 1000;
+                    var props = new AllocatorProperties();
+                    props.cBuffers = -1;
+                    props.cbBuffer = bufferSizeInBytes; // bytes per buffer
+                    props.cbAlign = -1;
+                    props.cbPrefix = -1;
+                    DsError.ThrowExceptionForHR(
+                        audioBufferNego.SuggestAllocatorProperties(props)
+                    );
+                }
+            }
+            finally
+            {
+                DsUtils.FreeAMMediaType(format);
             }
         }
 
@@ -340,18 +361,23 @@ namespace MediaSources.DirectShowHelpers
             // reference, which DisposeGraph drops.
             var boxedGrabber = (IBaseFilter)Marshal.GetObjectForIUnknown(graph.grabber);
             var grabberInPin = DeviceHelpers.GetPin(boxedGrabber, 0, PinDirection.Input);
-            hr = graph.graphBuilder.AddFilter(boxedGrabber, "");
-            DsError.ThrowExceptionForHR(hr);
-            hr = graph.graphBuilder.Connect(videoPin, grabberInPin);
-            DsError.ThrowExceptionForHR(hr);
+            try
+            {
+                hr = graph.graphBuilder.AddFilter(boxedGrabber, "");
+                DsError.ThrowExceptionForHR(hr);
+                hr = graph.graphBuilder.Connect(videoPin, grabberInPin);
+                DsError.ThrowExceptionForHR(hr);
 
-            var connectedMediaType = new AMMediaType();
-            hr = videoPin.ConnectionMediaType(connectedMediaType);
-            DsError.ThrowExceptionForHR(hr);
+                var connectedMediaType = new AMMediaType();
+                hr = videoPin.ConnectionMediaType(connectedMediaType);
+                DsError.ThrowExceptionForHR(hr);
 
-            graph.videoConfig = new VideoConfig(connectedMediaType);
-
-            Marshal.ReleaseComObject(grabberInPin);
+                graph.videoConfig = new VideoConfig(connectedMediaType);
+            }
+            finally
+            {
+                Marshal.ReleaseComObject(grabberInPin);
+            }
         }
     }
 }

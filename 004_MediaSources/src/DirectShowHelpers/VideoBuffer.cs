@@ -44,8 +44,8 @@ namespace MediaSources.DirectShowHelpers
         }
 
         /// <summary>
-        /// Assumes the format block starts with a VideoInfoHeader layout. For VideoInfo2 this reads
-        /// only the shared leading fields, then reads the full VideoInfo2 for the aspect ratio.
+        /// Reads the format block as a VideoInfoHeader, or for VideoInfo2 takes the bitmap header
+        /// and the aspect ratio from the full VideoInfo2.
         /// </summary>
         void CalculateSize()
         {
@@ -55,8 +55,13 @@ namespace MediaSources.DirectShowHelpers
                 header
             );
 
-            int width = header.BmiHeader.Width;
-            int height = header.BmiHeader.Height;
+            // VideoInfo2 shares the leading fields, but its bitmap header comes after the interlace,
+            // copy-protect, aspect ratio and control fields.
+            var bmiHeader = mediaType.formatType.Equals(FormatType.VideoInfo2)
+                ? ((VideoInfoHeader2)Marshal.PtrToStructure(mediaType.formatPtr, typeof(VideoInfoHeader2))).BmiHeader
+                : header.BmiHeader;
+            int width = bmiHeader.Width;
+            int height = bmiHeader.Height;
 
             // NB: It looks like when a frame is flipped, the BitmapInfoHeader
             // remains unchanged - this hack checks for a zero-size BitmapInfoHeader

@@ -25,8 +25,13 @@ namespace MediaSources.DirectShowHelpers
                 header
             );
 
-            int width = header.BmiHeader.Width;
-            int height = header.BmiHeader.Height;
+            // VideoInfo2 shares the leading fields, but its bitmap header comes after the interlace,
+            // copy-protect, aspect ratio and control fields.
+            var bmiHeader = mediaType.formatType.Equals(FormatType.VideoInfo2)
+                ? ((VideoInfoHeader2)Marshal.PtrToStructure(mediaType.formatPtr, typeof(VideoInfoHeader2))).BmiHeader
+                : header.BmiHeader;
+            int width = bmiHeader.Width;
+            int height = bmiHeader.Height;
 
             // NB: It looks like when a frame is flipped, the BitmapInfoHeader
             // remains unchanged - this hack checks for a zero-size BitmapInfoHeader

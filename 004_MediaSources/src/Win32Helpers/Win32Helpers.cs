@@ -84,11 +84,17 @@ namespace MediaSources.Win32Helpers
             var cbBuffer = Marshal.AllocCoTaskMem(4);
             try
             {
-                Marshal.ThrowExceptionForHR(Winmm.waveInMessage((uint)deviceId, Winmm.DRV_QUERYDEVICEINTERFACESIZE, cbBuffer.ToInt32(), 0));
+                // waveInMessage returns an MMRESULT, whose errors are positive, so any nonzero result
+                // is a failure.
+                var result = Winmm.waveInMessage((uint)deviceId, Winmm.DRV_QUERYDEVICEINTERFACESIZE, cbBuffer.ToInt32(), 0);
+                if (result != 0)
+                    throw new ExternalException("waveInMessage failed", result);
                 var buffer = Marshal.AllocCoTaskMem(Marshal.ReadInt32(cbBuffer));
                 try
                 {
-                    Marshal.ThrowExceptionForHR(Winmm.waveInMessage((uint)deviceId, Winmm.DRV_QUERYDEVICEINTERFACE, buffer.ToInt32(), cbBuffer.ToInt32()));
+                    result = Winmm.waveInMessage((uint)deviceId, Winmm.DRV_QUERYDEVICEINTERFACE, buffer.ToInt32(), Marshal.ReadInt32(cbBuffer));
+                    if (result != 0)
+                        throw new ExternalException("waveInMessage failed", result);
                     return Marshal.PtrToStringUni(buffer);
                 }
                 finally

@@ -43,6 +43,7 @@ namespace SollaZa.NewRecordingStudio.MediaCapture
 		public void Dispose()
 		{
 			subs.Dispose();
+			mediaApi.Dispose();
 		}
 		
 		public IEnumerable<VideoStreamFormat> VideoStreamFormats(int videoStreamId)
