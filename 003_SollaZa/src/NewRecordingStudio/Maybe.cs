@@ -45,7 +45,7 @@ namespace SollaZa.NewRecordingStudio
 
         public override string ToString()
         {
-            return ToString(x => x.ToString());
+            return ToString(x => x == null ? "null" : x.ToString());
         }
 
         public string ToString(Func<T, string> valueToString)

@@ -14,7 +14,8 @@ namespace SollaZa.PDFImport
     {
         /// <summary>
         /// Must be called on the UI thread: that dispatcher is captured to deliver pages. completed
-        /// runs after the loop ends, whether it finished, was cancelled or failed.
+        /// runs after the loop ends, whether it finished, was cancelled or failed; a failure's
+        /// message is shown after it.
         /// </summary>
         public static void Render(string path, CancellationToken cancellation, Action<Model.Document.MapBackdrop, int, int> callback, Action completed)
         {
@@ -26,6 +27,10 @@ namespace SollaZa.PDFImport
             worker.RunWorkerCompleted += (a,b) =>
             {
                 completed();
+                if (b.Error != null)
+                {
+                    System.Windows.MessageBox.Show(b.Error.Message);
+                }
             };
 
             cancellation.Register(() =>
@@ -54,6 +59,7 @@ namespace SollaZa.PDFImport
                         // page is discarded and the wait can last one full page.
                         if (worker.CancellationPending)
                         {
+                            bitmapSlide.Dispose();
                             e.Cancel = true;
                             break;
                         }
@@ -71,6 +77,7 @@ namespace SollaZa.PDFImport
 
                             callback(mapBackdrop, i, document.Pages.Count);
                         }));
+                        bitmapSlide.Dispose();
                     }
                 }
             };
@@ -81,8 +88,10 @@ namespace SollaZa.PDFImport
         private static Bitmap GenerateBitmapFromPage(Page page)
         {
             // Renders at the page's own point size, then scales through DrawingUtil.
-            var bitmapSlide = page.Render((int)page.Width, (int)page.Height, new Apitron.PDF.Rasterizer.Configuration.RenderingSettings(), null);
-            return DrawingUtil.ScaledBitmap(bitmapSlide);
+            using (var bitmapSlide = page.Render((int)page.Width, (int)page.Height, new Apitron.PDF.Rasterizer.Configuration.RenderingSettings(), null))
+            {
+                return DrawingUtil.ScaledBitmap(bitmapSlide);
+            }
         }
     }
 }

@@ -14,7 +14,7 @@ namespace SollaZa.Uploading
 		private const string YoutubeApiKey = "YOUR_API_KEY";
 		private const string FilmCategory = "Film";
 
-		public static void Upload(string filePath, string name, string description, string keywords,
+		public static Task Upload(string filePath, string name, string description, string keywords,
 			CancellationToken cancellation, Action<float> progressCallback)
 		{
 			Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
@@ -22,11 +22,10 @@ namespace SollaZa.Uploading
 			UploadUriResult result = YoutubeApi.GenerateResumableUploadURI(tokens.AccessToken, YoutubeApiKey, name, description, keywords, FilmCategory);
 			if (result.Type != UploadUriResultType.Success)
 			{
-				// Can't prepare upload
-				return;
+				throw new ApplicationException("Can't prepare upload: " + (result.Error ?? result.Type.ToString()));
 			}
 			// Do upload on a background thread
-			Task.Factory.StartNew(() =>
+			return Task.Factory.StartNew(() =>
 			{
 				YoutubeApi.DoUpload(filePath, result.Uri, progress =>
 				{

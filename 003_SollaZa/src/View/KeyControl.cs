@@ -144,13 +144,13 @@ namespace SollaZa.View
 
         /// <summary>
         /// Runs for user edits and again for the uppercase rewrite below; the inTextChanged flag
-        /// stops that rewrite from recursing.
+        /// stops that rewrite from recursing or moving the focus.
         /// </summary>
         private void block_TextChanged(object sender, TextChangedEventArgs e)
         {
             var src = sender as TextBox;
             var index = textBlocks.IndexOf(src);
-            if(index < textBlocks.Count - 1)
+            if(index < textBlocks.Count - 1 && !inTextChanged)
             {
                 foreach(var c in e.Changes)
                 {

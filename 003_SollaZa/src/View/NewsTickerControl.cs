@@ -66,6 +66,10 @@ namespace SollaZa.View
             timer.Interval = TimeSpan.FromMilliseconds(20);
             timer.Tick += timer_Tick;
             timer.IsEnabled = true;
+            // Off screen the timer stops, so the dispatcher no longer holds the control; it starts
+            // again when the control is shown.
+            Loaded += (s, e) => timer.Start();
+            Unloaded += (s, e) => timer.Stop();
         }
 
         void timer_Tick(object sender, EventArgs e)

@@ -252,7 +252,7 @@ namespace SollaZa.View {
                 String file = ofd.FileName;
                 // Only the first frame is used, so a multi-frame image yields its first page or
                 // frame.
-                var bitmapDecoder = BitmapDecoder.Create(new Uri(file, UriKind.Absolute), BitmapCreateOptions.None, BitmapCacheOption.Default);
+                var bitmapDecoder = BitmapDecoder.Create(new Uri(file, UriKind.Absolute), BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                 var bitmapSource = bitmapDecoder.Frames[0];
                 App.Current.Project.WatermarkImage = bitmapSource;
                 settings.watermarkImage.Source = bitmapSource;

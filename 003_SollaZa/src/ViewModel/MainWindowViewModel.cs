@@ -487,8 +487,7 @@ namespace SollaZa.ViewModel
 
         public BitmapSource WatermarkImage
         {
-            // Unlike the visibility getters, this has no null check, so it needs a loaded project.
-            get { return project.WatermarkImage; }
+            get { return project == null ? null : project.WatermarkImage; }
         }
 
         public Visibility WatermarkVisibility
@@ -513,9 +512,9 @@ namespace SollaZa.ViewModel
         {
             get
             {
-                // Any location that is not a left corner aligns to the right.
-                if (project.WatermarkLocation == WatermarkLocation.TopLeft
-                    || project.WatermarkLocation == WatermarkLocation.BottomLeft)
+                // Any location that is not a left corner, or no project, aligns to the right.
+                if (project != null && (project.WatermarkLocation == WatermarkLocation.TopLeft
+                    || project.WatermarkLocation == WatermarkLocation.BottomLeft))
                 {
                     return HorizontalAlignment.Left;
                 }
@@ -527,8 +526,8 @@ namespace SollaZa.ViewModel
         {
             get
             {
-                if (project.WatermarkLocation == WatermarkLocation.TopLeft
-                    || project.WatermarkLocation == WatermarkLocation.TopRight)
+                if (project != null && (project.WatermarkLocation == WatermarkLocation.TopLeft
+                    || project.WatermarkLocation == WatermarkLocation.TopRight))
                 {
                     return VerticalAlignment.Top;
                 }
@@ -561,8 +560,7 @@ namespace SollaZa.ViewModel
         {
             get
             {
-                // Like WatermarkImage, this needs a loaded project.
-                if(!project.ShowTimestamp)
+                if(project == null || !project.ShowTimestamp)
                 {
                     return "";
                 }

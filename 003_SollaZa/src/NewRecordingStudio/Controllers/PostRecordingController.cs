@@ -2,6 +2,7 @@ using SollaZa.NewRecordingStudio.View;
 using SollaZa.Uploading;
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -78,7 +79,8 @@ namespace SollaZa.NewRecordingStudio.Controllers
                         {
                             view.youtubeProgressText.Text = "Upload complete.";
                         }
-                    }));
+                    })).ContinueWith(t => MessageBox.Show(t.Exception.GetBaseException().Message), CancellationToken.None,
+                        TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.FromCurrentSynchronizationContext());
                 }
                 catch (ApplicationException e) { MessageBox.Show(e.Message); }
             }));

@@ -167,9 +167,7 @@ namespace SollaZa.NewRecordingStudio.Controllers
             // The list and the selection are combined, so the combo is rebuilt when either the
             // camera list or the selected camera changes.
             Observing.Subscribe2(lifetime, model.availableCameras.CurrentAndFuture, model.selectedCamera.FromNow, cameraTypesChanged);
-            // This is the only listener without the lifetime token, so it is not detached when the
-            // screen's lifetime ends.
-            BindingListener.Listen(setup.cameraCombo, Selector.SelectedItemProperty,
+            BindingListener.Listen(lifetime, setup.cameraCombo, Selector.SelectedItemProperty,
                 (UICollectionItem<int, string> item) => model.selectedCamera.Value = item == null
                     ? Maybe<int>.Empty
                     : item.Key.ToMaybe());

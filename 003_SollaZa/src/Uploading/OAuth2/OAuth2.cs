@@ -36,8 +36,14 @@ namespace SollaZa.Uploading.OAuth2
 
             // Do POST
             Stream requestStream = wr.GetRequestStream();
-            requestStream.Write(bytedata, 0, bytedata.Length);
-            requestStream.Close();
+            try
+            {
+                requestStream.Write(bytedata, 0, bytedata.Length);
+            }
+            finally
+            {
+                requestStream.Close();
+            }
 
             // Get response
             try
@@ -121,6 +127,8 @@ namespace SollaZa.Uploading.OAuth2
 
             wbc.Navigate(startUri);
             form.ShowDialog();
+            // Disposing the form also disposes the browser it holds.
+            form.Dispose();
 
             if (result == null)
             {

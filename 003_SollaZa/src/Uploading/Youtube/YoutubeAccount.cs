@@ -56,8 +56,10 @@ namespace SollaZa.Uploading.Youtube
 			byte[] byteArray = Encoding.UTF8.GetBytes(xmlRequest);
 			wr.ContentLength = byteArray.Length;
 			wr.Method = "POST";
-			Stream strmRemoteStream = wr.GetRequestStream();
-			strmRemoteStream.Write(byteArray, 0, byteArray.Length);
+			using (Stream strmRemoteStream = wr.GetRequestStream())
+			{
+				strmRemoteStream.Write(byteArray, 0, byteArray.Length);
+			}
 
 			try
 			{
@@ -112,27 +114,27 @@ namespace SollaZa.Uploading.Youtube
 			HttpWebRequest wr = (HttpWebRequest)WebRequest.Create(uploadUri);
 			wr.Method = "PUT";
 
-			FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-			wr.ContentType = "application/octet-stream";
-			wr.ContentLength = fs.Length;
+			using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+			{
+				wr.ContentType = "application/octet-stream";
+				wr.ContentLength = fs.Length;
 
-			Stream rs = wr.GetRequestStream();
+				using (Stream rs = wr.GetRequestStream())
+				{
+					byte[] fileBytes = new byte[2048];
+					long contentSent = 0;
+					long totalContent = fs.Length;
 
-			byte[] fileBytes = new byte[2048];
-			int contentSent = 0;
-			long totalContent = fs.Length;
-
-			int bytesRead;
-			do {
-				bytesRead = fs.Read(fileBytes, 0, fileBytes.Length);
-				rs.Write(fileBytes, 0, bytesRead);
-				float progress = (float)contentSent / (float)totalContent;
-				progressCallback(progress);
-				contentSent += bytesRead;
-			} while (bytesRead >= fileBytes.Length) ;
-
-			fs.Close();
-			rs.Close();
+					int bytesRead;
+					do {
+						bytesRead = fs.Read(fileBytes, 0, fileBytes.Length);
+						rs.Write(fileBytes, 0, bytesRead);
+						float progress = (float)contentSent / (float)totalContent;
+						progressCallback(progress);
+						contentSent += bytesRead;
+					} while (bytesRead >= fileBytes.Length) ;
+				}
+			}
 			progressCallback(1f);
 
 			WebResponse sendfullcontent = wr.GetResponse();
