@@ -1,32 +1,31 @@
 using System;
 using Drawing2D;
-using System.Windows.Forms;
 
 namespace D3DRenderer
 {
 	public unsafe class D3DBitmap: IBitmap,IDisposable
 	{
-		unsafe D3DState* d3dState;
+		D3DState* d3dState;
 		public int width,height;
-		public unsafe TextureState* texture;
+		public TextureState* texture;
 		public bool yAxisUpwards;
 		internal D3DBitmap(D3DState* d3dState, int width, int height, ImageFormat format)
 		{
 			this.d3dState = d3dState;
 			this.width = width;
 			this.height = height;
-			texture = Module1.CreateTexture(d3dState, width, height, format == ImageFormat.Rgb24 ? 3 : 4);
+			texture = D3DNative.CreateTexture(d3dState, width, height, format == ImageFormat.Rgb24 ? 3 : 4);
 		}
-		public unsafe void SetData(DataBuffer data, int pitch, bool yAxisUpwards)
+		public void SetData(DataBuffer data, int pitch, bool yAxisUpwards)
 		{
 			this.yAxisUpwards = yAxisUpwards;
-			Module1.UpdateTexture(d3dState, texture, (byte*)data.ptr, data.size, pitch, yAxisUpwards);
+			D3DNative.UpdateTexture(d3dState, texture, (byte*)data.ptr, data.size, pitch, yAxisUpwards);
 		}
-		unsafe void DestroyTexture()
+		void DestroyTexture()
 		{
-			Module1.ReleaseTexture(texture);
-			Module1.delete((void*)texture);
-			texture=(TextureState*)null;
+			D3DNative.ReleaseTexture(texture);
+			D3DNative.delete(texture);
+			texture=null;
 		}
 		public virtual int Width
 		{
@@ -47,9 +46,9 @@ namespace D3DRenderer
 			{
 				// Release before delete, since delete frees the memory the pointer refers to;
 				// nulling it afterwards leaves no dangling pointer.
-				Module1.ReleaseTexture(texture);
-				Module1.delete((void*)texture);
-				texture=(TextureState*)null;
+				D3DNative.ReleaseTexture(texture);
+				D3DNative.delete(texture);
+				texture=null;
 			}
 		}
 		public void Dispose()

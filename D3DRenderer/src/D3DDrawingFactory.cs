@@ -8,7 +8,7 @@ namespace D3DRenderer
 		D3DState* d3dState;
 		public D3DDrawingFactory()
 		{
-			d3dState = Module1.CreateDevice();
+			d3dState = D3DNative.CreateDevice();
 		}
 		public IRenderTarget CreateRenderTarget(int width, int height)
 		{
@@ -20,20 +20,20 @@ namespace D3DRenderer
 		}
 		public IFontFace CreateFontFace(string fontName, float size, FontWeight weight)
 		{
-			return new D3DFontFace(Module1.CreateFont(d3dState, fontName, size, weight == FontWeight.Bold ? 700 : 400));
+			return new D3DFontFace(D3DNative.CreateFont(d3dState, fontName, size, weight == FontWeight.Bold ? 700 : 400));
 		}
 		public IEffect GetEffect(string effectName)
 		{
-			EffectState* effect = Module1.CreateEffect(d3dState, effectName);
+			EffectState* effect = D3DNative.CreateEffect(d3dState, effectName);
 			if (effect == null)
 				throw new ArgumentException("Unknown effect: " + effectName);
 			return new D3DEffect(effect);
 		}
 		public void Dispose()
 		{
-			Module1.ReleaseDevice(d3dState);
-			Module1.delete((void*)d3dState);
-			d3dState = (D3DState*)null;
+			D3DNative.ReleaseDevice(d3dState);
+			D3DNative.delete(d3dState);
+			d3dState = null;
 		}
 	}
 
@@ -46,9 +46,9 @@ namespace D3DRenderer
 		}
 		public void Dispose()
 		{
-			Module1.ReleaseFont(font);
-			Module1.delete((void*)font);
-			font = (FontState*)null;
+			D3DNative.ReleaseFont(font);
+			D3DNative.delete(font);
+			font = null;
 		}
 	}
 
@@ -70,14 +70,14 @@ namespace D3DRenderer
 		}
 		void SetFloats(string property, float* values, int count)
 		{
-			if (!Module1.SetEffectFloats(effect, property, values, count))
+			if (!D3DNative.SetEffectFloats(effect, property, values, count))
 				throw new ArgumentException("Unknown effect parameter: " + property);
 		}
 		public void Dispose()
 		{
-			Module1.ReleaseEffect(effect);
-			Module1.delete((void*)effect);
-			effect = (EffectState*)null;
+			D3DNative.ReleaseEffect(effect);
+			D3DNative.delete(effect);
+			effect = null;
 		}
 	}
 }

@@ -15,7 +15,7 @@ namespace D3DRenderer
 			this.d3dState = d3dState;
 			this.width = width;
 			this.height = height;
-			target = Module1.CreateRenderTarget(d3dState, width, height);
+			target = D3DNative.CreateRenderTarget(d3dState, width, height);
 		}
 		public int Width
 		{
@@ -31,33 +31,33 @@ namespace D3DRenderer
 		}
 		public void BeginDraw()
 		{
-			Module1.BeginScene(d3dState, target);
+			D3DNative.BeginScene(d3dState, target);
 		}
 		public void EndDraw()
 		{
-			Module1.EndScene(d3dState);
+			D3DNative.EndScene(d3dState);
 		}
 		public void SetClippingRect(Rectangle rect)
 		{
-			Module1.SetScissorRect(d3dState, rect.X, rect.Y, rect.Width, rect.Height);
+			D3DNative.SetScissorRect(d3dState, rect.X, rect.Y, rect.Width, rect.Height);
 		}
 		public void ClearClippingRect()
 		{
-			Module1.DisableScissor(d3dState);
+			D3DNative.DisableScissor(d3dState);
 		}
 		public void CopyData(DataBuffer target)
 		{
-			Module1.CopyRenderTarget(d3dState, this.target, (byte*)target.ptr, target.size, 4);
+			D3DNative.CopyRenderTarget(d3dState, this.target, (byte*)target.ptr, target.size, 4);
 		}
 		public void CopyToRgb24(DataBuffer target)
 		{
-			Module1.CopyRenderTarget(d3dState, this.target, (byte*)target.ptr, target.size, 3);
+			D3DNative.CopyRenderTarget(d3dState, this.target, (byte*)target.ptr, target.size, 3);
 		}
 		public void DrawImage(IBitmap bitmap, RectangleF destinationRect, float angleRadians, float opacity, IEffect effect)
 		{
 			var d3dEffect = (D3DEffect)effect;
-			Module1.DrawTexture(d3dState, ((D3DBitmap)bitmap).texture, destinationRect.X, destinationRect.Y, destinationRect.Width, destinationRect.Height,
-				angleRadians, opacity, d3dEffect == null ? (EffectState*)null : d3dEffect.effect);
+			D3DNative.DrawTexture(d3dState, ((D3DBitmap)bitmap).texture, destinationRect.X, destinationRect.Y, destinationRect.Width, destinationRect.Height,
+				angleRadians, opacity, d3dEffect == null ? null : d3dEffect.effect);
 		}
 		public void DrawText(IFontFace face, string text, Color color, RectangleF bounds, TextAlign alignment, VerticalTextAlign valign)
 		{
@@ -70,23 +70,23 @@ namespace D3DRenderer
 				format |= DT_VCENTER;
 			else if (valign == VerticalTextAlign.Bottom)
 				format |= DT_BOTTOM;
-			Module1.DrawText(d3dState, ((D3DFontFace)face).font, text, color.ToArgb(), bounds.X, bounds.Y, bounds.Width, bounds.Height, format);
+			D3DNative.DrawText(d3dState, ((D3DFontFace)face).font, text, color.ToArgb(), bounds.X, bounds.Y, bounds.Width, bounds.Height, format);
 		}
 		public SizeF MeasureText(IFontFace face, string text)
 		{
 			float w, h;
-			Module1.MeasureText(((D3DFontFace)face).font, text, &w, &h);
+			D3DNative.MeasureText(((D3DFontFace)face).font, text, &w, &h);
 			return new SizeF(w, h);
 		}
 		public void FillRectangle(RectangleF rectangle, Color color)
 		{
-			Module1.FillRect(d3dState, rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height, color.ToArgb());
+			D3DNative.FillRect(d3dState, rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height, color.ToArgb());
 		}
 		public void Dispose()
 		{
-			Module1.ReleaseTexture(target);
-			Module1.delete((void*)target);
-			target = (TextureState*)null;
+			D3DNative.ReleaseTexture(target);
+			D3DNative.delete(target);
+			target = null;
 		}
 	}
 }

@@ -29,7 +29,7 @@ namespace D3DRenderer
 		public fixed float constants[8];
 	}
 
-	public static unsafe class Module1
+	public static unsafe class D3DNative
 	{
 		// Parameters of the chroma-key effect: name, first constant, number of floats.
 		static readonly string[] chromaKeyNames = { "foregroundLimit", "backingLimit", "keyColorRgb" };
