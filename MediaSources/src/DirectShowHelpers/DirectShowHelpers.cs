@@ -113,7 +113,7 @@ namespace MediaSources.DirectShowHelpers
                 var moniker = new IMoniker[1];
                 // Next returns S_FALSE (1) once the enumerator is exhausted; any other failure
                 // code would not end this loop.
-                while (enumMoniker.Next(1, moniker, IntPtr.Zero) != 1)
+                while (enumMoniker.Next(1, moniker, IntPtr.Zero) != User32.S_FALSE)
                 {
                     monikers.Add(moniker[0]);
                 }

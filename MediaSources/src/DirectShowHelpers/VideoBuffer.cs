@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using DirectShowLib;
+using MediaSources.Win32;
 
 namespace MediaSources.DirectShowHelpers
 {
@@ -27,11 +28,11 @@ namespace MediaSources.DirectShowHelpers
 
             // Both success codes are accepted. The stop-time-not-set case still has a valid start
             // time.
-            if (hr == 0 || hr == 0x00040270)
+            if (hr == User32.S_OK || hr == User32.VFW_S_NO_STOP_TIME)
             {
                 this.SampleTime = new TimeSpan(s);
             }
-            else if (hr == unchecked((int)0x80040249))
+            else if (hr == User32.VFW_E_SAMPLE_TIME_NOT_SET)
             {
                 // This code means the sample has no timestamp, so callers should use their own
                 // clock.
