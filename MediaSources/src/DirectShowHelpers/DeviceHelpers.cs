@@ -167,8 +167,8 @@ namespace MediaSources.DirectShowHelpers
                     // Intervals are in 100 ns units, so 333667 gives 10000000 / 333667 = 29.97
                     // fps. The minimum is clamped to 1 fps, which also covers a very long
                     // MaxFrameInterval.
-                    double minFps = Math.Max(1, 10000000.0 / (double)configCaps.MaxFrameInterval);
-                    double maxFps = 10000000.0 / (double)configCaps.MinFrameInterval;
+                    double minFps = Math.Max(1, 10000000.0 / configCaps.MaxFrameInterval);
+                    double maxFps = 10000000.0 / configCaps.MinFrameInterval;
 
                     // Round the rates a little. It's annoying to see rates like
                     // 29.9700375213675 in report summaries.

@@ -14,10 +14,10 @@ namespace MediaSources.Win32Helpers
     {
         public static IDisposable Create(Action onDeviceAddedOrRemoved)
         {
-            var deviceNotifyWindow = new MediaSources.Win32Helpers.InvisibleWindow((msg, wParam, lParam) =>
+            var deviceNotifyWindow = new InvisibleWindow((msg, wParam, lParam) =>
             {
-                if ((msg == User32.WM_DEVICECHANGE && ((IntPtr)wParam).ToInt32() == User32.DBT_DEVICEARRIVAL) ||
-                    (msg == User32.WM_DEVICECHANGE && ((IntPtr)wParam).ToInt32() == User32.DBT_DEVICEREMOVECOMPLETE))
+                if ((msg == User32.WM_DEVICECHANGE && wParam.ToInt32() == User32.DBT_DEVICEARRIVAL) ||
+                    (msg == User32.WM_DEVICECHANGE && wParam.ToInt32() == User32.DBT_DEVICEREMOVECOMPLETE))
                 {
                     onDeviceAddedOrRemoved();
                 }
