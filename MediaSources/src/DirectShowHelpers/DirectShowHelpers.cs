@@ -127,11 +127,11 @@ namespace MediaSources.DirectShowHelpers
 
         public static int? GetWaveInId(IMoniker moniker)
         {
-            var pBag = typeof(IPropertyBag).GUID;
+            var iid_IPropertyBag = typeof(IPropertyBag).GUID;
             object bagObj;
             object waveInId;
 
-            moniker.BindToStorage(null, null, ref pBag, out bagObj);
+            moniker.BindToStorage(null, null, ref iid_IPropertyBag, out bagObj);
             var bag = (IPropertyBag)bagObj;
             int hr = bag.Read("WaveInId", out waveInId, null);
             Marshal.ReleaseComObject(bagObj);
