@@ -113,7 +113,7 @@ namespace MediaSources.DirectShowHelpers
                 var moniker = new IMoniker[1];
                 // Next returns S_FALSE (1) once the enumerator is exhausted; any other failure
                 // code would not end this loop.
-                while (enumMoniker.Next(1, moniker, IntPtr.Zero) != 1)
+                while (enumMoniker.Next(1, moniker, IntPtr.Zero) != User32.S_FALSE)
                 {
                     monikers.Add(moniker[0]);
                 }
@@ -127,11 +127,11 @@ namespace MediaSources.DirectShowHelpers
 
         public static int? GetWaveInId(IMoniker moniker)
         {
-            var pBag = typeof(IPropertyBag).GUID;
+            var iid_IPropertyBag = typeof(IPropertyBag).GUID;
             object bagObj;
             object waveInId;
 
-            moniker.BindToStorage(null, null, ref pBag, out bagObj);
+            moniker.BindToStorage(null, null, ref iid_IPropertyBag, out bagObj);
             var bag = (IPropertyBag)bagObj;
             int hr = bag.Read("WaveInId", out waveInId, null);
             Marshal.ReleaseComObject(bagObj);
