@@ -42,7 +42,7 @@ namespace SollaZa.Updating
 				Assembly executingAssembly = Assembly.GetExecutingAssembly();
 				AssemblyName assemblyName = new AssemblyName(executingAssembly.FullName);
 				string appVersion = assemblyName.Version.ToString(4);
-				global::SollaZa.net.lorsarix.webservices.VersionQuery webService = new global::SollaZa.net.lorsarix.webservices.VersionQuery();
+				VersionQuery webService = new VersionQuery();
 				UpdateInfo updateInfo = webService.QueryForProductUpdate(appId, appVersion);
 				if (updateInfo.UpdateAvailable)
 				{
