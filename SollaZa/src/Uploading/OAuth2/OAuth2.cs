@@ -85,16 +85,16 @@ namespace SollaZa.Uploading.OAuth2
             postData.Add("client_secret=" + clientSecret);
             postData.Add("redirect_uri=urn:ietf:wg:oauth:2.0:oob");
             postData.Add("grant_type=authorization_code");
-            string r = WebRequestPost.Post(url, postData);
+            string response = WebRequestPost.Post(url, postData);
 
-            JObject o = JObject.Parse(r);
-            JToken refresh_token = o.SelectToken("refresh_token");
+            JObject json = JObject.Parse(response);
+            JToken refresh_token = json.SelectToken("refresh_token");
             if (refresh_token == null)
             {
-                throw new ApplicationException(r);
+                throw new ApplicationException(response);
             }
             string refreshToken = refresh_token.ToString();
-            string accessToken = o.SelectToken("access_token").ToString();
+            string accessToken = json.SelectToken("access_token").ToString();
             return new AuthTokens(accessToken, refreshToken);
         }
     }
