@@ -63,9 +63,9 @@ namespace SollaZa.Uploading.Youtube
 
 			try
 			{
-				using (WebResponse sendfullcontent = wr.GetResponse())
+				using (WebResponse response = wr.GetResponse())
 				{
-					string location = sendfullcontent.Headers.Get("Location");
+					string location = response.Headers.Get("Location");
 					return new UploadUriResult(UploadUriResultType.Success, new Uri(location), null);
 				}
 			}
@@ -129,7 +129,7 @@ namespace SollaZa.Uploading.Youtube
 					do {
 						bytesRead = fs.Read(fileBytes, 0, fileBytes.Length);
 						rs.Write(fileBytes, 0, bytesRead);
-						float progress = (float)contentSent / (float)totalContent;
+						float progress = (float)contentSent / totalContent;
 						progressCallback(progress);
 						contentSent += bytesRead;
 					} while (bytesRead >= fileBytes.Length) ;
@@ -137,14 +137,14 @@ namespace SollaZa.Uploading.Youtube
 			}
 			progressCallback(1f);
 
-			WebResponse sendfullcontent = wr.GetResponse();
-			StreamReader rd = new StreamReader(sendfullcontent.GetResponseStream());
-			string s = rd.ReadToEnd();
+			WebResponse response = wr.GetResponse();
+			StreamReader rd = new StreamReader(response.GetResponseStream());
+			string responseText = rd.ReadToEnd();
 
 			rd.Close();
 
 			XmlDocument xmlDoc = new XmlDocument();
-			xmlDoc.LoadXml(s);
+			xmlDoc.LoadXml(responseText);
 			XmlNodeList watchNode = xmlDoc.GetElementsByTagName("media:player");
 
 			return watchNode[0].Attributes[0].InnerText;
