@@ -24,12 +24,12 @@ namespace SollaZa.PDFImport
             BackgroundWorker worker = new BackgroundWorker();
             worker.WorkerSupportsCancellation = true;
             
-            worker.RunWorkerCompleted += (a,b) =>
+            worker.RunWorkerCompleted += (sender, args) =>
             {
                 completed();
-                if (b.Error != null)
+                if (args.Error != null)
                 {
-                    System.Windows.MessageBox.Show(b.Error.Message);
+                    System.Windows.MessageBox.Show(args.Error.Message);
                 }
             };
 
@@ -48,7 +48,6 @@ namespace SollaZa.PDFImport
 
                     var document = new Document(fileStream);
 
-                    var count = document.Pages.Count;
                     for (int i = 0; i < document.Pages.Count; i++)
                     {
                         Page page = document.Pages[i];

@@ -58,7 +58,7 @@ namespace SollaZa.PDFImport
                     string.Format("Converting PDF... {0}/{1}", index + 1, pageCount);
 
                 // Example: index 2 of 10 pages shows "3/10" and 30%.
-                w.pbStatus.Value = (float)(index + 1) / (float)pageCount * 100.0f;
+                w.pbStatus.Value = (float)(index + 1) / pageCount * 100.0f;
             };
 
             // Work starts only once the window is visible, so progress updates have a rendered
