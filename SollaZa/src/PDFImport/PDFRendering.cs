@@ -44,7 +44,7 @@ namespace SollaZa.PDFImport
         private static void ImportPDFWithWindow(string pdfLocation)
         {
             var renderingCancellation = new CancellationTokenSource();
-            var w = new PDFRenderingProgressWindow();
+            var progressWindow = new PDFRenderingProgressWindow();
 
             Action<Model.Document.MapBackdrop, int, int> progressCallback = (mapBackdrop, index, pageCount) =>
             {
@@ -54,33 +54,33 @@ namespace SollaZa.PDFImport
                 var command = new SetSlideBackgroundCommand(App.Current.GetSelectedMap(), mapBackdrop);
                 App.Current.CommandBuffer.Apply(command);
 
-                w.DescriptionLabel.Content =
+                progressWindow.DescriptionLabel.Content =
                     string.Format("Converting PDF... {0}/{1}", index + 1, pageCount);
 
                 // Example: index 2 of 10 pages shows "3/10" and 30%.
-                w.pbStatus.Value = (float)(index + 1) / pageCount * 100.0f;
+                progressWindow.pbStatus.Value = (float)(index + 1) / pageCount * 100.0f;
             };
 
             // Work starts only once the window is visible, so progress updates have a rendered
             // window to update.
-            w.ContentRendered += (a,b) =>
+            progressWindow.ContentRendered += (a,b) =>
             {
                 PDFRenderer.Render(pdfLocation,
                     renderingCancellation.Token,
                     progressCallback,
-                    () => w.Close()
+                    () => progressWindow.Close()
                 );
             };
 
-            w.cancelButton.Click += (a, b) =>
+            progressWindow.cancelButton.Click += (a, b) =>
             {
                 renderingCancellation.Cancel();
                 // Closes right away without waiting for the worker. The completion callback will
                 // call Close again later.
-                w.Close();
+                progressWindow.Close();
             };
 
-            w.ShowDialog();
+            progressWindow.ShowDialog();
         }
 
         private static void CreateSlide()
