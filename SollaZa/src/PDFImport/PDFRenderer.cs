@@ -5,7 +5,6 @@ using System.Windows.Threading;
 using System.IO;
 using Apitron.PDF.Rasterizer;
 using System.Drawing;
-using Microsoft.Win32;
 using System.Threading;
 
 namespace SollaZa.PDFImport

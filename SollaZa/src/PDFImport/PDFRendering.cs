@@ -1,7 +1,4 @@
 using System;
-using System.Windows.Threading;
-using System.IO;
-using Apitron.PDF.Rasterizer;
 using Microsoft.Win32;
 using System.Threading;
 using SollaZa.View;
