@@ -198,12 +198,12 @@ namespace SollaZa.NewRecordingStudio.VideoRecording
 		{
 			int bitrate = 83886080;
 			short bpp = 24;
-			// 10000 s in 100 ns units, so key frame spacing is one second.
-			long keyFrameMs = 10000 * 1000L;
+			// Key frames at most one second apart, in 100 ns units.
+			long keyFrameSpacing = 1000 * TicksPerMs;
 			int bufferMs = 1000;
 			int quality = 95;
 			// 100 ns units, e.g. 25 fps gives 400000.
-			long avgTimePerFrame = (1000 * 10000L) / fps;
+			long avgTimePerFrame = (1000 * TicksPerMs) / fps;
 			
 			IWMStreamConfig outputStreamConfig;
 			profile.CreateNewStream(MediaType.Video, out outputStreamConfig);
@@ -219,7 +219,7 @@ namespace SollaZa.NewRecordingStudio.VideoRecording
 			byte[] vbrDisabled = BitConverter.GetBytes(0);
 			configProperties.SetProperty("_VBRENABLED", AttrDataType.BOOL, vbrDisabled, vbrDisabled.Length);
 
-			mediaProperties.SetMaxKeyFrameSpacing(keyFrameMs);
+			mediaProperties.SetMaxKeyFrameSpacing(keyFrameSpacing);
 			mediaProperties.SetQuality(quality);
 			
 
