@@ -111,7 +111,7 @@ namespace SollaZa.NewRecordingStudio.Controllers
             var screen = new RSRecording();
             screen.countdown.Visibility = Visibility.Visible;
             // The countdown is five seconds, the same delay ShouldRecord waits before writing.
-            screen.countdown.Start(5);
+            screen.countdown.Start(RecordingStudioMain.CountdownDuration);
             screen.countdown.Complete += delegate { screen.countdown.Visibility = Visibility.Hidden; };
 
             var setupUIController = new RecordingUIController(lifetime, recordingModel, screen);

@@ -30,7 +30,7 @@ namespace SollaZa.NewRecordingStudio.Controllers
                 return false;
             }
 
-            return (DateTime.UtcNow >= recordingState.timeOfRecordingTransition.GetValue().Value + TimeSpan.FromSeconds(5.0));
+            return (DateTime.UtcNow >= recordingState.timeOfRecordingTransition.GetValue().Value + TimeSpan.FromSeconds(RecordingStudioMain.CountdownDuration));
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace SollaZa.NewRecordingStudio.Controllers
                         camera.Value,
                         format.Value,
                         framerate.Value,
-                        8,
+                        RecordingStudioMain.CaptureBufferSize,
                         Dispatcher.CurrentDispatcher,
                         frameInfo =>
                     {

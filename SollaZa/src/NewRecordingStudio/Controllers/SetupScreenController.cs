@@ -248,7 +248,7 @@ namespace SollaZa.NewRecordingStudio.Controllers
                                     {
                                         feedSub = capture.ObserveVideoStream(
                                             camera.Value, format.Value, framerate.Value,
-                                            8, Dispatcher.CurrentDispatcher,
+                                            RecordingStudioMain.CaptureBufferSize, Dispatcher.CurrentDispatcher,
                                             frameInfo =>
                                             {
                                                 StateChange.SetPreviewFrame(
