@@ -259,11 +259,10 @@ namespace SollaZa.Rendering2
             {
                 result.X = container.X;
                 result.Width = container.Width;
-                // The name says width, but this value is the scaled height: the container width
-                // divided by the frame's aspect ratio.
-                float ourWidth = container.Width / frameRatio;
-                result.Y = container.Y + (container.Height / 2 - ourWidth / 2);
-                result.Height = ourWidth;
+                // The scaled height: the container width divided by the frame's aspect ratio.
+                float ourHeight = container.Width / frameRatio;
+                result.Y = container.Y + (container.Height / 2 - ourHeight / 2);
+                result.Height = ourHeight;
             }
             else
             {

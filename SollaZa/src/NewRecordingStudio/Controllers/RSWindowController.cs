@@ -114,13 +114,13 @@ namespace SollaZa.NewRecordingStudio.Controllers
             screen.countdown.Start(RecordingStudioMain.CountdownDuration);
             screen.countdown.Complete += delegate { screen.countdown.Visibility = Visibility.Hidden; };
 
-            var setupUIController = new RecordingUIController(lifetime, recordingModel, screen);
+            var recordingUIController = new RecordingUIController(lifetime, recordingModel, screen);
 
             // The recorder and feeds live as long as this screen; leaving it disposes them and
             // closes the file.
-            var setupController = RecordingScreenController.Build(recordingModel, capture);
+            var recordingController = RecordingScreenController.Build(recordingModel, capture);
 
-            lifetime.Register(setupController.Dispose);
+            lifetime.Register(recordingController.Dispose);
 
             return screen;
         }

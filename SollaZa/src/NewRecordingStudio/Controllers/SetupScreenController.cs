@@ -324,7 +324,7 @@ namespace SollaZa.NewRecordingStudio.Controllers
             var height = recordingState.outputHeight.GetValue();
             int width = StateHelpers.GetOutputWidth(recordingState);
             
-            var bgImage =
+            var map =
                 recordingState.projectAndMaps.GetValue().Item2[0];
             var project = recordingState.projectAndMaps.GetValue().Item1;
 
@@ -336,7 +336,7 @@ namespace SollaZa.NewRecordingStudio.Controllers
             
             var finalFrame = new VideoFrame(width, height, renderBufferSize, false).RefCount();
 
-            App.Current.RenderFrame(finalFrame.Value, frame, frame.NeedsVerticalFlip, bgImage, 
+            App.Current.RenderFrame(finalFrame.Value, frame, frame.NeedsVerticalFlip, map, 
                 TickCount.AsNonNegative, project, compParams, () =>
                 {
                     // The callback receives the composited frame only after rendering completes,

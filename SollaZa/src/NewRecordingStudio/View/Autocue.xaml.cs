@@ -170,13 +170,13 @@ namespace SollaZa.NewRecordingStudio.View {
 
 
         /// <summary>
-        /// Despite the names, this returns seconds per character: at 100 wpm and 5 chars per word,
-        /// 500 chars a minute gives 60/500 = 0.12 s per char.
+        /// Returns seconds per character: at 100 wpm and 5 chars per word, 500 chars a minute
+        /// gives 60/500 = 0.12 s per char.
         /// </summary>
         private double ComputeSecondsPerChar() {
-            double charsPerMinute = (WordsPerMinute / 60.0) * CharsPerWord;
-            double charsPerSecond = 1.0 / charsPerMinute;
-            return charsPerSecond;
+            double charsPerSecond = (WordsPerMinute / 60.0) * CharsPerWord;
+            double secondsPerChar = 1.0 / charsPerSecond;
+            return secondsPerChar;
         }
         private Storyboard MakeFullAnimation(bool skipIntro, bool firstSlideOnly) {
             UpdateSlideMeasurements();
@@ -239,8 +239,8 @@ namespace SollaZa.NewRecordingStudio.View {
             // The move to the slide's start takes distance / FixedTextWidth seconds, capped at 0.5
             // s.
             var scoocTime = Math.Abs(newStart - startValue) / FixedTextWidth;
-            double speed = 0.5;
-            scoocTime = Math.Min(speed, scoocTime);
+            double maxScoocTime = 0.5;
+            scoocTime = Math.Min(maxScoocTime, scoocTime);
             var scoocTimeSpan = TimeSpan.FromSeconds(scoocTime);
 
             var animation = new DoubleAnimation(startValue, newStart, new Duration(scoocTimeSpan));
@@ -252,12 +252,12 @@ namespace SollaZa.NewRecordingStudio.View {
 
             foreach (LineDefinition line in slide.LineDefinitions) {
                 TimeSpan this_line_time = TimeSpan.FromSeconds(line.Length * secondsPerChar);
-                DoubleAnimation animation2 = new DoubleAnimation(0 - line.OffsetY, 0 - (line.OffsetY + line.Height), new Duration(this_line_time));
-                animation2.BeginTime = current_time;
-                Storyboard.SetTargetName(animation2, scriptStack.Name);
-                Storyboard.SetTargetProperty(animation2, new PropertyPath(animationPath));
+                DoubleAnimation lineAnimation = new DoubleAnimation(0 - line.OffsetY, 0 - (line.OffsetY + line.Height), new Duration(this_line_time));
+                lineAnimation.BeginTime = current_time;
+                Storyboard.SetTargetName(lineAnimation, scriptStack.Name);
+                Storyboard.SetTargetProperty(lineAnimation, new PropertyPath(animationPath));
 
-                sb.Children.Add(animation2);
+                sb.Children.Add(lineAnimation);
                 current_time = current_time.Add(this_line_time);
             }
 
