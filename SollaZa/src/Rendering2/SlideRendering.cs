@@ -89,7 +89,7 @@ namespace SollaZa.Rendering2
 
 					int textHeight = (int)(critScale * symframe.TextScale);
 
-					var textColor = Color.FromArgb ((int)symframe.TextColor.R, (int)symframe.TextColor.G, (int)symframe.TextColor.B);
+					var textColor = Color.FromArgb (symframe.TextColor.R, symframe.TextColor.G, symframe.TextColor.B);
 
 					var textLayout = GetSymbolTextRect (symbolRect, symframe.TextPosition);
 

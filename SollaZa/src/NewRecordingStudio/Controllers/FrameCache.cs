@@ -39,7 +39,7 @@ namespace SollaZa.NewRecordingStudio.Controllers
 				CopyMemory(liveFrameCache.BackBuffer + y * liveFrameCache.BackBufferStride, frame.Data + y * rowLength, (uint)rowLength);
 			// The whole image is marked dirty so WPF redraws all of it.
 			liveFrameCache.AddDirtyRect(new System.Windows.Int32Rect(
-				0, 0, (int)liveFrameCache.PixelWidth, (int)liveFrameCache.PixelHeight));
+				0, 0, liveFrameCache.PixelWidth, liveFrameCache.PixelHeight));
 			liveFrameCache.Unlock();
 			
 			return liveFrameCache;

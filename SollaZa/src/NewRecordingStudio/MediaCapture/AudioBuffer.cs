@@ -53,7 +53,7 @@ namespace SollaZa.NewRecordingStudio.MediaCapture
 			// frames.
 			int numSamples = buffer.DataLength * 8 / buffer.BitsPerSample / buffer.NumChannels;
             // 4410 frames at 44100 Hz gives 1000000 ticks, which is 100 ms.
-            long ticks = numSamples * 10L * 1000L * 1000L / (long)buffer.SamplesPerSecond;
+            long ticks = numSamples * 10L * 1000L * 1000L / buffer.SamplesPerSecond;
             return System.TimeSpan.FromTicks(ticks);
         }
     }

@@ -64,8 +64,7 @@ namespace SollaZa.NewRecordingStudio.View {
             WordsPerMinute = DefaultSpeed;
             // Set after WordsPerMinute, before any slides exist, so it only sets the size later
             // slides will get.
-            double size = 13.333333333333334;
-            SetFontSize(size);
+            SetFontSize(13.333333333333334);
         }
 
         /// <summary>
@@ -311,10 +310,9 @@ namespace SollaZa.NewRecordingStudio.View {
         }
 
         private void UserControl_SizeChanged(object sender, SizeChangedEventArgs e) {
-            var fixedTextWidth = FixedTextWidth;
             var availableWidth = overlayGrid.ActualWidth - (scriptStack.Margin.Left + scriptStack.Margin.Right);
-            var scaleTo = availableWidth / fixedTextWidth;
-            scriptStack.Width = fixedTextWidth;
+            var scaleTo = availableWidth / FixedTextWidth;
+            scriptStack.Width = FixedTextWidth;
             ((ScaleTransform)((TransformGroup)scriptStack.RenderTransform).Children[1]).ScaleX = scaleTo;
             ((ScaleTransform)((TransformGroup)scriptStack.RenderTransform).Children[1]).ScaleY = scaleTo;
             // The read window is tall enough for 2.5 lines at the scaled font size, plus the
