@@ -111,16 +111,16 @@ namespace SollaZa.NewRecordingStudio.Controllers
             var screen = new RSRecording();
             screen.countdown.Visibility = Visibility.Visible;
             // The countdown is five seconds, the same delay ShouldRecord waits before writing.
-            screen.countdown.Start(5);
+            screen.countdown.Start(RecordingStudioMain.CountdownDuration);
             screen.countdown.Complete += delegate { screen.countdown.Visibility = Visibility.Hidden; };
 
-            var setupUIController = new RecordingUIController(lifetime, recordingModel, screen);
+            var recordingUIController = new RecordingUIController(lifetime, recordingModel, screen);
 
             // The recorder and feeds live as long as this screen; leaving it disposes them and
             // closes the file.
-            var setupController = RecordingScreenController.Build(recordingModel, capture);
+            var recordingController = RecordingScreenController.Build(recordingModel, capture);
 
-            lifetime.Register(setupController.Dispose);
+            lifetime.Register(recordingController.Dispose);
 
             return screen;
         }
