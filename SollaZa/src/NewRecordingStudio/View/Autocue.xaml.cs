@@ -237,17 +237,17 @@ namespace SollaZa.NewRecordingStudio.View {
             var newStart = 0 - firstLineDef.OffsetY;
             // The move to the slide's start takes distance / FixedTextWidth seconds, capped at 0.5
             // s.
-            var scoocTime = Math.Abs(newStart - startValue) / FixedTextWidth;
-            double maxScoocTime = 0.5;
-            scoocTime = Math.Min(maxScoocTime, scoocTime);
-            var scoocTimeSpan = TimeSpan.FromSeconds(scoocTime);
+            var moveTime = Math.Abs(newStart - startValue) / FixedTextWidth;
+            double maxMoveTime = 0.5;
+            moveTime = Math.Min(maxMoveTime, moveTime);
+            var moveTimeSpan = TimeSpan.FromSeconds(moveTime);
 
-            var animation = new DoubleAnimation(startValue, newStart, new Duration(scoocTimeSpan));
+            var animation = new DoubleAnimation(startValue, newStart, new Duration(moveTimeSpan));
             animation.BeginTime = current_time;
             Storyboard.SetTargetName(animation, scriptStack.Name);
             Storyboard.SetTargetProperty(animation, new PropertyPath(animationPath));
             sb.Children.Add(animation);
-            current_time = current_time.Add(scoocTimeSpan);
+            current_time = current_time.Add(moveTimeSpan);
 
             foreach (LineDefinition line in slide.LineDefinitions) {
                 TimeSpan this_line_time = TimeSpan.FromSeconds(line.Length * secondsPerChar);
