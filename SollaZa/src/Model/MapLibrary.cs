@@ -49,12 +49,12 @@ namespace SollaZa.Model
         {
             // Distinct keeps each category once, even though every backdrop here shares "Plain
             // Colour".
-            return (from bg in backdrops.Values.Cast <MapBackdrop>() select bg.Category).Distinct();
+            return (from bg in backdrops.Values select bg.Category).Distinct();
         }
 
         public IEnumerable <MapBackdrop> BackgroundsForCategory(string category)
         {
-            return from bg in backdrops.Values.Cast<MapBackdrop>() where bg.Category == category select bg;
+            return from bg in backdrops.Values where bg.Category == category select bg;
         }
 
         public string BackdropName(MapBackdrop bg)
