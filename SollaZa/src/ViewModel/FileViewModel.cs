@@ -206,7 +206,7 @@ namespace SollaZa.ViewModel
         {
             if (PromptForSaveIfNeeded())
             {
-                ((App)App.Current).New();
+                App.Current.New();
                 // This comes after the application has reset, so the next Save As starts with an
                 // empty file name.
                 InitSaveDialog();
@@ -244,10 +244,10 @@ namespace SollaZa.ViewModel
             // The recent file is looked up by index before the save prompt, whose save moves the
             // saved file to the top of the list. If the load fails, the entry is dropped from the
             // list so a missing or broken file is not offered again.
-            string fileName = ((App)App.Current).FileMru[args.Index];
+            string fileName = App.Current.FileMru[args.Index];
             if (PromptForSaveIfNeeded() && !SafeLoad(fileName))
             {
-                ((App)App.Current).FileMru.Remove(fileName);
+                App.Current.FileMru.Remove(fileName);
             }
         }
 
@@ -262,7 +262,7 @@ namespace SollaZa.ViewModel
             }
             if (!shouldCancel)
             {
-                ((App)App.Current).Shutdown();
+                App.Current.Shutdown();
             }
         }
 
@@ -273,11 +273,11 @@ namespace SollaZa.ViewModel
         public bool DoSave()
         {
             // A layout that has a file name is saved straight to it with no dialog.
-            if (((App)App.Current).FileName != null)
+            if (App.Current.FileName != null)
             {
                 // False is returned when SafeSave hit an error and showed a message, so the
                 // pending New, Open or Close stops.
-                return SafeSave(((App)App.Current).FileName);
+                return SafeSave(App.Current.FileName);
             }
             else
             {
@@ -300,7 +300,7 @@ namespace SollaZa.ViewModel
         /// <returns>whether or not to continue and do the unsaved action.</returns>
         private bool PromptForSaveIfNeeded()
         {
-            if (((App)App.Current).Unsaved)
+            if (App.Current.Unsaved)
             {
                 bool canCancel = true;
                 // The three cases map to proceed-after-save, abort, and proceed-without-save. Any
@@ -331,7 +331,7 @@ namespace SollaZa.ViewModel
             // still propagates.
             try
             {
-                ((App)App.Current).Load(filename);
+                App.Current.Load(filename);
                 return true;
             }
             catch (FormatException)
@@ -368,7 +368,7 @@ namespace SollaZa.ViewModel
         {
             try
             {
-                ((App)App.Current).Save(filename);
+                App.Current.Save(filename);
                 return true;
             }
             catch (System.IO.FileNotFoundException)

@@ -45,7 +45,7 @@ namespace SollaZa.ViewModel
                     updateCommand = new RelayCommand(
                     a =>
                     {
-                        ((App)App.Current).Update();
+                        App.Current.Update();
                     },
                     param => true);
                 }
