@@ -134,7 +134,7 @@ namespace SollaZa
                     Children.Remove(element);
 
                 // 4:3 aspect, matching the element size used in MeasureOverride.
-                double aspect = 1.3333333333333333;
+                double aspect = 4.0 / 3.0;
 
                 double elemWidth = (ActualHeight * aspect);
                 double elemHeight = ActualHeight;
@@ -158,11 +158,10 @@ namespace SollaZa
 
                 using (var cursorBitmap = LorsaRix.Common.DrawingUtil.ToBitmap(elementBmp))
                     dragCursor = CursorBuilder.FromBitmap(cursorBitmap);
-                Cursor cursor = dragCursor;
 
                 // The drag image is shown by swapping the main window cursor; EndDrag resets it to
                 // the arrow.
-                Application.Current.MainWindow.Cursor = cursor;
+                Application.Current.MainWindow.Cursor = dragCursor;
 
                 this.InvalidateMeasure();
             }
