@@ -96,7 +96,7 @@ namespace SollaZa.ViewModel
             {
                 if (importWatermarkCommand == null)
                 {
-                    importWatermarkCommand = new RelayCommand((param) => { ImportWatermark(param); }, paramw => true);
+                    importWatermarkCommand = new RelayCommand((param) => { ImportWatermark(param); }, param => true);
                 }
                 return importWatermarkCommand;
             }
@@ -147,7 +147,6 @@ namespace SollaZa.ViewModel
 
         private void ImportWatermark(object param)
         {
-            ExecutedRoutedEventArgs command = param as ExecutedRoutedEventArgs;
             if (ofd.ShowDialog() == true)
             {
                 string path = ofd.FileName;
