@@ -24,9 +24,9 @@ namespace SollaZa.View
             double area = regionSize.Width * regionSize.Height;
             double areaPerElement = area / numItems;
 
-            double areaPerElementSquared = Math.Sqrt(areaPerElement);
+            double sideLength = Math.Sqrt(areaPerElement);
 
-            int numCols = (int)Math.Round(regionSize.Width / areaPerElementSquared);
+            int numCols = (int)Math.Round(regionSize.Width / sideLength);
             // A tall, narrow region still gets one column, so nothing divides by zero.
             if (numCols == 0)
                 numCols = 1;
@@ -77,22 +77,22 @@ namespace SollaZa.View
         {
             LayoutInfo info = GetLayoutInfo(this.Children.Count, finalSize);
 
-            int curRow = 0;
             int curCol = 0;
+            int curRow = 0;
 
             foreach (UIElement element in this.Children)
             {
 
-                // curRow advances along X and curCol along Y, so items fill downward first,
+                // curCol advances along X and curRow along Y, so items fill downward first,
                 // NumRows per column.
-                element.Arrange(new Rect(curRow * info.ItemLength, curCol * info.ItemLength,
+                element.Arrange(new Rect(curCol * info.ItemLength, curRow * info.ItemLength,
                    element.DesiredSize.Width, element.DesiredSize.Height));
 
-                curCol++;
-                if (curCol >= info.NumRows)
+                curRow++;
+                if (curRow >= info.NumRows)
                 {
-                    curCol = 0;
-                    curRow++;
+                    curRow = 0;
+                    curCol++;
                 }
             }
             return finalSize;
