@@ -79,18 +79,18 @@ namespace SollaZa.View
         /// Inverse of ViewToNormalizedCoords; both scale X and Y by the region height, so a unit
         /// step is the same length on both axes and X = 0 is the region's horizontal center.
         /// </summary>
-        private Point NormalizedToViewCoords(Point normalizedCoords, Size viewAspect)
+        private Point NormalizedToViewCoords(Point normalizedCoords, Size viewSize)
         {
             if (Backdrop == null)
             {
                 return normalizedCoords;
             }
 
-            Rect backdropOffset = Backdrop.CriticalRegionForView(viewAspect);
+            Rect criticalRegion = Backdrop.CriticalRegionForView(viewSize);
             return new Point
             {
-                X = normalizedCoords.X * backdropOffset.Height + backdropOffset.Width / 2.0 + backdropOffset.X,
-                Y = normalizedCoords.Y * backdropOffset.Height + backdropOffset.Y
+                X = normalizedCoords.X * criticalRegion.Height + criticalRegion.Width / 2.0 + criticalRegion.X,
+                Y = normalizedCoords.Y * criticalRegion.Height + criticalRegion.Y
             };
         }
 
@@ -106,12 +106,12 @@ namespace SollaZa.View
             }
 
             Size viewSize = new Size(ActualWidth, ActualHeight);
-            Rect backdropOffset = Backdrop.CriticalRegionForView(viewSize);
+            Rect criticalRegion = Backdrop.CriticalRegionForView(viewSize);
 
             return new Point
             {
-                X = (viewCoords.X - backdropOffset.Width / 2.0 - backdropOffset.X) / backdropOffset.Height,
-                Y = (viewCoords.Y - backdropOffset.Y) / backdropOffset.Height
+                X = (viewCoords.X - criticalRegion.Width / 2.0 - criticalRegion.X) / criticalRegion.Height,
+                Y = (viewCoords.Y - criticalRegion.Y) / criticalRegion.Height
             };
         }
 
