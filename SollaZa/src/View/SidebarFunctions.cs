@@ -85,7 +85,7 @@ namespace SollaZa.View {
                     var buffer = App.Current.CommandBuffer;
                     // Each command stores the full text rather than a diff, and the next keystroke
                     // compares against its NewText.
-                    var map = scriptEditor.scriptBox.Text;
+                    var text = scriptEditor.scriptBox.Text;
                     if (buffer.Peek() is SetScriptTextCommand) {
                         var old = ((SetScriptTextCommand) buffer.Peek()).NewText;
                         // Typing joins the previous undo block only while the text grows or keeps
@@ -93,7 +93,7 @@ namespace SollaZa.View {
                         // whitespace. A space, a deletion or a first character starts a new block,
                         // so undo works word by word. Example: "rain" then "rain " appends; "rain
                         // " then "rain s" begins a new block.
-                        if (old.Length <= map.Length && old.Length > 0 && !Char.IsWhiteSpace(old[old.Length - 1])) {
+                        if (old.Length <= text.Length && old.Length > 0 && !Char.IsWhiteSpace(old[old.Length - 1])) {
                             buffer.AppendBlock();
                         } else {
                             buffer.BeginBlock();
@@ -101,7 +101,7 @@ namespace SollaZa.View {
                     } else {
                         buffer.BeginBlock();
                     }
-                    App.Current.CommandBuffer.Apply(new SetScriptTextCommand(App.Current.GetSelectedMap(), map));
+                    App.Current.CommandBuffer.Apply(new SetScriptTextCommand(App.Current.GetSelectedMap(), text));
                     buffer.EndBlock();
                 };
 
