@@ -237,7 +237,7 @@ namespace SollaZa.View
         /// </summary>
         private static void StartRecordingStudio(MapViewControl mapview2)
         {
-            var mapViewModel = null as MapViewModel;
+            MapViewModel mapViewModel = null;
             if (mapview2.DataContext != null)
             {
                 mapViewModel = (MapViewModel)(mapview2.DataContext);

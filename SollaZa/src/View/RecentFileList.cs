@@ -104,7 +104,7 @@ namespace SollaZa.View
                 {
                     // Number the entries starting at one
                     string name = (i + 1).ToString(CultureInfo.CurrentCulture);
-                    string path = fileMru[i] as string;
+                    string path = fileMru[i];
 
                     // Create submenu item
                     MenuItem subMenu = new MenuItem();
