@@ -235,12 +235,12 @@ namespace SollaZa.View
         /// Pauses the editor's animation while the studio runs and resumes it afterwards; Run is
         /// expected to return only when the studio closes.
         /// </summary>
-        private static void StartRecordingStudio(MapViewControl mapview2)
+        private static void StartRecordingStudio(MapViewControl mapView)
         {
             MapViewModel mapViewModel = null;
-            if (mapview2.DataContext != null)
+            if (mapView.DataContext != null)
             {
-                mapViewModel = (MapViewModel)(mapview2.DataContext);
+                mapViewModel = (MapViewModel)(mapView.DataContext);
             }
             mapViewModel?.StopAnimating();
             RecordingStudioMain.Run(App.Current.MainWindow, App.Current.Project);
