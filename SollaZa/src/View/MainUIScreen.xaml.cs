@@ -329,8 +329,6 @@ namespace SollaZa.View
                 return;
             }
 
-            var mapViewModels = new List<ViewModel.MapViewModel>();
-
             var composite = CompositeDisposable.Empty;
 
             // Rebuilds every slide view model on each collection change, marking the one whose

@@ -127,7 +127,6 @@ namespace SollaZa.View
 
                 if (element is ListViewItem)
                 {
-                    ListViewItem item = element as ListViewItem;
                     SymbolViewControl svc = KVisualTreeHelper.FindVisualChild<SymbolViewControl>(element);
                     if (svc != null)
                     {

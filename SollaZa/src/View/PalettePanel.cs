@@ -64,8 +64,6 @@ namespace SollaZa.View
 
             LayoutInfo info = GetLayoutInfo(this.Children.Count, availableSize);
 
-            Size desiredSize = new Size(0, 0);
-
             foreach (UIElement element in this.Children)
             {
                 element.Measure(new Size(info.ItemLength, info.ItemLength));
