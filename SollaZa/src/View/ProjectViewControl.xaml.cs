@@ -1,6 +1,5 @@
 namespace SollaZa.View
 {
-    using System.Reactive.Linq;
     using System.Windows.Controls;
     using SollaZa.Model;
     using SollaZa.ViewModel;

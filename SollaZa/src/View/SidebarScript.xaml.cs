@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using SollaZa.Model.Document;
 using SollaZa.ViewModel;
-using Ionic.Zip;
-using System.Reactive.Linq;
 using SollaZa.Model;
 
 namespace SollaZa.View {
