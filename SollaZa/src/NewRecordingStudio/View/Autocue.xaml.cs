@@ -64,7 +64,7 @@ namespace SollaZa.NewRecordingStudio.View {
             WordsPerMinute = DefaultSpeed;
             // Set after WordsPerMinute, before any slides exist, so it only sets the size later
             // slides will get.
-            SetFontSize(13.333333333333334);
+            SetFontSize(FixedTextWidth / DefaultApproxCharsPerLine);
         }
 
         /// <summary>
